@@ -1,0 +1,115 @@
+using System;
+using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Threading;
+using System.Threading.Tasks;
+using Finkit.ManicTime.Client.Timelines.Messaging;
+using Finkit.ManicTime.Plugins.Timelines;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace ClientPlugins.Timelines.ExchangeCalendar
+{
+	public class Office365CalendarService
+	{
+		private readonly Office365Authentication authentication;
+		private readonly Office365Credentials globCredentials;
+		private readonly TimelinesMessageClient timelinesMessageClient;
+
+		/// <summary>
+		/// Initializes new instance of <see cref="Office365CalendarService"/>.
+		/// </summary>
+		/// <param name="globCredentials">Global credentials.</param>
+		/// <param name="authentication">Authentication cache.</param>
+		/// <param name="timelinesMessageClient">Messages client.</param>
+		public Office365CalendarService(Office365Credentials globCredentials, Office365Authentication authentication,
+			TimelinesMessageClient timelinesMessageClient)
+		{
+			this.globCredentials = globCredentials;
+			this.authentication = authentication;
+			this.timelinesMessageClient = timelinesMessageClient;
+		}
+
+		public async Task<Office365CalendarItem[]> GetCalendarItems(DateTime from, DateTime to, ExchangeCalendarTimeline timeline = null)
+		{
+			// request new token if expired first
+			await RefreshAccessToken(timeline).ConfigureAwait(false);
+
+			var authorization = new AuthenticationHeaderValue(Strings.Lookup(21268), globCredentials.AccessToken);
+			string content;
+
+			using (var httpClient = new HttpClient())
+			{
+				httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue(Strings.Lookup(21261)));
+				httpClient.DefaultRequestHeaders.Add(Strings.Lookup(21225), Strings.Lookup(21143));
+				httpClient.DefaultRequestHeaders.Authorization = authorization;
+
+				// request list of calendar events
+				var response = await httpClient.GetAsync(
+					$"{Strings.Lookup(21308)}{from.ToString(Strings.Lookup(21244))}{Strings.Lookup(21246)}{to.ToString(Strings.Lookup(21244))}{Strings.Lookup(21231)}")
+					.ConfigureAwait(false);
+
+				// The body is read before the status check so that a failure message can include
+				// the server's response.
+				content = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
+
+				if (!response.IsSuccessStatusCode)
+					throw new Exception($"{Strings.Lookup(21134)}{response.StatusCode}{Strings.Lookup(21087)}{content}");
+			}
+
+			// Only the array under a single top-level property is deserialized; a missing property
+			// or a body that is not JSON throws here.
+			var result = JsonConvert.DeserializeObject<Office365CalendarItem[]>(
+				JObject.Parse(content)[Strings.Lookup(21074)].ToString(),
+				new JsonSerializerSettings());
+			return result;
+		}
+
+		/// <summary>
+		/// Requests a new token when the current one is about to expire.
+		/// </summary>
+		/// <param name="timeline">Instance to update.</param>
+		private async Task RefreshAccessToken(ExchangeCalendarTimeline timeline)
+		{
+			TimeSpan margin = TimeSpan.FromMinutes(ResourceData.DoubleAt(0));
+
+			// Renews when the token has already expired or will expire within the margin, so a
+			// token cannot lapse between this check and the request below.
+			if (globCredentials.ExpiresOn < DateTime.UtcNow.Add(margin))
+			{
+				// Without a token cache there is nothing to renew silently, so a full token
+				// request is made instead.
+				if (globCredentials.TokenCache == null)
+					await authentication.RequestToken().ConfigureAwait(false);
+				else
+					await authentication.RequestTokenIfRequired(false).ConfigureAwait(false);
+
+				// Credentials are copied onto the timeline only after a renewal and only when a
+				// timeline was passed in; callers without a timeline just get the refreshed global
+				// credentials.
+				if (timeline != null)
+					UpdateTimeline(timeline);
+			}
+		}
+
+		/// <summary>
+		/// Copies the current credentials to the timeline and stores it.
+		/// </summary>
+		/// <param name="timeline">Instance to update.</param>
+		private void UpdateTimeline(ExchangeCalendarTimeline timeline)
+		{
+			timeline.AccessToken = globCredentials.AccessToken;
+			timeline.ExpiresOn = globCredentials.ExpiresOn.ToString();
+			// Each cache byte is widened to an int, so the stored array has one element per byte.
+			timeline.TokenCache = globCredentials.TokenCache.Select(b => (int)b).ToArray();
+			timeline.AccountId = globCredentials.AccountId;
+
+			// Blocks on the update so the saved version is known before returning.
+			Timeline savedTimeline = timelinesMessageClient.UpdateTimelineAsync(timeline, CancellationToken.None).Result;
+			// Takes the version the service assigned, so the next update of this instance carries
+			// the current version.
+			timeline.Version = savedTimeline.Version;
+		}
+	}
+}
