@@ -36,18 +36,18 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 			// request new token if expired first
 			await RefreshAccessToken(timeline).ConfigureAwait(false);
 
-			var authorization = new AuthenticationHeaderValue(Strings.Lookup(21268), globCredentials.AccessToken);
+			var authorization = new AuthenticationHeaderValue(StringTable.GetString(21268), globCredentials.AccessToken);
 			string content;
 
 			using (var httpClient = new HttpClient())
 			{
-				httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue(Strings.Lookup(21261)));
-				httpClient.DefaultRequestHeaders.Add(Strings.Lookup(21225), Strings.Lookup(21143));
+				httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue(StringTable.GetString(21261)));
+				httpClient.DefaultRequestHeaders.Add(StringTable.GetString(21225), StringTable.GetString(21143));
 				httpClient.DefaultRequestHeaders.Authorization = authorization;
 
 				// request list of calendar events
 				var response = await httpClient.GetAsync(
-					$"{Strings.Lookup(21308)}{from.ToString(Strings.Lookup(21244))}{Strings.Lookup(21246)}{to.ToString(Strings.Lookup(21244))}{Strings.Lookup(21231)}")
+					$"{StringTable.GetString(21308)}{from.ToString(StringTable.GetString(21244))}{StringTable.GetString(21246)}{to.ToString(StringTable.GetString(21244))}{StringTable.GetString(21231)}")
 					.ConfigureAwait(false);
 
 				// The body is read before the status check so that a failure message can include
@@ -55,13 +55,13 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 				content = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
 
 				if (!response.IsSuccessStatusCode)
-					throw new Exception($"{Strings.Lookup(21134)}{response.StatusCode}{Strings.Lookup(21087)}{content}");
+					throw new Exception($"{StringTable.GetString(21134)}{response.StatusCode}{StringTable.GetString(21087)}{content}");
 			}
 
 			// Only the array under a single top-level property is deserialized; a missing property
 			// or a body that is not JSON throws here.
 			var result = JsonConvert.DeserializeObject<Office365CalendarItem[]>(
-				JObject.Parse(content)[Strings.Lookup(21074)].ToString(),
+				JObject.Parse(content)[StringTable.GetString(21074)].ToString(),
 				new JsonSerializerSettings());
 			return result;
 		}
@@ -72,7 +72,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 		/// <param name="timeline">Instance to update.</param>
 		private async Task RefreshAccessToken(ExchangeCalendarTimeline timeline)
 		{
-			TimeSpan margin = TimeSpan.FromMinutes(ResourceData.DoubleAt(0));
+			TimeSpan margin = TimeSpan.FromMinutes(EmbeddedData.DoubleAt(0));
 
 			// Renews when the token has already expired or will expire within the margin, so a
 			// token cannot lapse between this check and the request below.

@@ -2,30 +2,30 @@ using System;
 using System.IO;
 using System.Reflection;
 
-internal class ResourceData
+internal class EmbeddedData
 {
-    public ResourceData()
+    public EmbeddedData()
     {
     }
 
-    public static int IntAt(int index)
+    public static int GetInt32(int index)
     {
-        return ResourceData.ArrayStore.Instance.Ints[index];
+        return EmbeddedData.ArrayStore.Instance.Ints[index];
     }
 
     public static long LongAt(int index)
     {
-        return ResourceData.ArrayStore.Instance.Longs[index];
+        return EmbeddedData.ArrayStore.Instance.Longs[index];
     }
 
     public static float FloatAt(int index)
     {
-        return ResourceData.ArrayStore.Instance.Floats[index];
+        return EmbeddedData.ArrayStore.Instance.Floats[index];
     }
 
     public static double DoubleAt(int index)
     {
-        return ResourceData.ArrayStore.Instance.Doubles[index];
+        return EmbeddedData.ArrayStore.Instance.Doubles[index];
     }
 
     public static Array DeserializeArray(byte[] data)
@@ -34,7 +34,7 @@ internal class ResourceData
         Stream stream = StreamDecompressor.wz(new MemoryStream(data));
         try
         {
-            return ResourceData.ArrayStore.ReadValue(stream);
+            return EmbeddedData.ArrayStore.ReadValue(stream);
         }
         finally
         {
@@ -66,15 +66,15 @@ internal class ResourceData
         /// </summary>
         static ArrayStore()
         {
-            ResourceData.ArrayStore.nameGetter = new ResourceData.ResourceNameGetter(ResourceData.ResourceName);
-            ResourceData.ArrayStore.Instance = new ResourceData.ArrayStore();
+            EmbeddedData.ArrayStore.nameGetter = new EmbeddedData.ResourceNameGetter(EmbeddedData.ResourceName);
+            EmbeddedData.ArrayStore.Instance = new EmbeddedData.ArrayStore();
         }
 
         private ArrayStore()
         {
             // The whole resource is decompressed and loaded once, on the first access to any
             // accessor. Every later call indexes the cached arrays.
-            Stream stream = StreamDecompressor.wz(Assembly.GetExecutingAssembly().GetManifestResourceStream(ResourceData.ArrayStore.nameGetter()));
+            Stream stream = StreamDecompressor.wz(Assembly.GetExecutingAssembly().GetManifestResourceStream(EmbeddedData.ArrayStore.nameGetter()));
             this.Load(stream);
         }
 
@@ -147,7 +147,7 @@ internal class ResourceData
             Array array = Array.CreateInstance(Type.GetType(typeName, true), count);
             // Each value is boxed and written with SetValue, so the kind must match the array's
             // element type. For example, kind 6 (Int32) into a long[] throws.
-            ResourceData.ArrayStore.FillArray(kind, array, count, binaryReader);
+            EmbeddedData.ArrayStore.FillArray(kind, array, count, binaryReader);
             return array;
         }
 
@@ -200,9 +200,9 @@ internal class ResourceData
             }
         }
 
-        private static readonly ResourceData.ResourceNameGetter nameGetter;
+        private static readonly EmbeddedData.ResourceNameGetter nameGetter;
 
-        public static readonly ResourceData.ArrayStore Instance;
+        public static readonly EmbeddedData.ArrayStore Instance;
 
         internal int[] Ints;
 

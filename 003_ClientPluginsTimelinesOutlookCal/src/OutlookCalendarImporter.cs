@@ -53,7 +53,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                     outlook = Activator.CreateInstance(Type.GetTypeFromProgID("Outlook.Application"));
                 }
 
-                object session = InvokeMember(outlook, Resources.Lookup(28493), BindingFlags.GetProperty);
+                object session = InvokeMember(outlook, StringTable.GetString(28493), BindingFlags.GetProperty);
                 List<Activity> events = new List<Activity>();
                 OutlookGroups groups = new OutlookGroups();
                 object mapi = InvokeMember(outlook, "GetNamespace", BindingFlags.InvokeMethod, "MAPI");
@@ -68,7 +68,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                         var gr = getNewGroup();
                         gr.Name = InvokeMember(category, "DisplayName", BindingFlags.GetProperty).ToString();
                         gr.ParentExternalKeyOrName = gr.Name;
-                        gr.ColorArgb = OutlookGroups.MapOutlookColorToColor((int)InvokeMember(category, Resources.Lookup(28353), BindingFlags.GetProperty));
+                        gr.ColorArgb = OutlookGroups.MapOutlookColorToColor((int)InvokeMember(category, StringTable.GetString(28353), BindingFlags.GetProperty));
                         gr.ExternalKeyOrName = gr.Name;
                         groups.Add(gr);
                     }
@@ -133,7 +133,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                             string senderName = InvokeMember(item, "SenderName", BindingFlags.GetProperty, null).ToString();
                             string location = InvokeMember(item, "Location", BindingFlags.GetProperty, null).ToString();
                             string entryID = InvokeMember(item, "EntryID", BindingFlags.GetProperty, null).ToString();
-                            string details = InvokeMember(item, Resources.Lookup(28041), BindingFlags.GetProperty, null).ToString();
+                            string details = InvokeMember(item, StringTable.GetString(28041), BindingFlags.GetProperty, null).ToString();
 
                             var cur = getNewActivity();
                             cur.ExternalKeyOrName = entryID;
@@ -218,8 +218,8 @@ namespace ClientPlugins.Timelines.OutlookCalendar
             {
                 outlook = Activator.CreateInstance(Type.GetTypeFromProgID("Outlook.Application"));
 
-                object session = InvokeMember(outlook, Resources.Lookup(27414), BindingFlags.GetProperty);
-                object rootFolders = InvokeMember(session, Resources.Lookup(27422), BindingFlags.GetProperty);
+                object session = InvokeMember(outlook, StringTable.GetString(27414), BindingFlags.GetProperty);
+                object rootFolders = InvokeMember(session, StringTable.GetString(27422), BindingFlags.GetProperty);
 
                 List<OutlookCalendarFolder> calendarNames = new List<OutlookCalendarFolder>();
 
@@ -245,7 +245,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
         /// </summary>
         static void AddFolders(List<OutlookCalendarFolder> folders, string storeName, object parentFolders, int depth)
         {
-            object? subf = InvokeMember(parentFolders, Resources.Lookup(27438), BindingFlags.InvokeMethod, null);
+            object? subf = InvokeMember(parentFolders, StringTable.GetString(27438), BindingFlags.InvokeMethod, null);
 
             while (subf is not null)
             {

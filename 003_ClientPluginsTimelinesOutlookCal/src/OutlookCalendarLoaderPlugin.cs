@@ -46,7 +46,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
             timelineTypeRegistry.RegisterTimelineFactory<OutlookCalendarTimeline>(TimelineTypeName, () => new OutlookCalendarTimeline(
                 outlookCalendarTimelineType,
                 TimelineTypeName,
-                Resources.Lookup(27955),
+                StringTable.GetString(27955),
                 (t) => t.Name));
 
             // Entities are single-group activities with no custom naming delegate.

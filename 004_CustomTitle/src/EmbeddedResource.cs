@@ -17,7 +17,7 @@ internal class EmbeddedResource
 
   public static Array DeserializeArray(byte[] data)
   {
-    using (Stream stream = aj.pl((Stream) new MemoryStream(data)))
+    using (Stream stream = StreamDecompressor.wz((Stream) new MemoryStream(data)))
       return EmbeddedResource.ResourceStore.ReadObject(stream);
   }
 
@@ -47,7 +47,7 @@ internal class EmbeddedResource
     {
       // Runs once, when Instance is first touched; any failure here surfaces as a
       // TypeInitializationException on every later access.
-      Stream stream = aj.pl(Assembly.GetExecutingAssembly().GetManifestResourceStream(EmbeddedResource.ResourceStore.ResourceNameGetter.Invoke()));
+      Stream stream = StreamDecompressor.wz(Assembly.GetExecutingAssembly().GetManifestResourceStream(EmbeddedResource.ResourceStore.ResourceNameGetter.Invoke()));
       this.Load(stream);
     }
 

@@ -7,6 +7,6 @@ internal static class TextMatcher
     /// </summary>
     public static bool ContainsMarker(string value)
     {
-        return value.Contains(StringTable.Get(8794), StringComparison.OrdinalIgnoreCase);
+        return value.Contains(StringTable.GetString(8794), StringComparison.OrdinalIgnoreCase);
     }
 }

@@ -38,7 +38,7 @@ namespace Plugins.Socket
 		{
 		}
 
-		protected override void OnError(ErrorEventArgs e)
+		protected override void OnError(WebSocketSharp.ErrorEventArgs e)
 		{
 		}
 	}

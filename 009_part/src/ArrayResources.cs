@@ -32,7 +32,7 @@ using System.Reflection;
         /// </summary>
         public static Array Deserialize(byte[] data)
         {
-            using (Stream stream = x.ep(new MemoryStream(data)))
+            using (Stream stream = StreamDecompressor.wz(new MemoryStream(data)))
             {
                 return ResourceStore.ReadObject(stream);
             }
@@ -75,7 +75,7 @@ using System.Reflection;
 
             private ResourceStore()
             {
-                Stream stream = x.ep(Assembly.GetExecutingAssembly().GetManifestResourceStream(nameProvider()));
+                Stream stream = StreamDecompressor.wz(Assembly.GetExecutingAssembly().GetManifestResourceStream(nameProvider()));
                 Load(stream);
             }
 
