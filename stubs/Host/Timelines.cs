@@ -175,6 +175,9 @@ namespace Finkit.ManicTime.Plugins.Groups
         public string Id { get; set; }
         public string Name { get; set; }
         public Finkit.ManicTime.Plugins.Icons.Icon Icon { get; set; }
+        public int ColorArgb { get; set; }
+        public string ExternalKeyOrName { get; set; }
+        public string ParentExternalKeyOrName { get; set; }
     }
 }
 
@@ -217,6 +220,11 @@ namespace Finkit.ManicTime.Plugins.Activities
         public Group Group { get; set; }
         public Folder Folder { get; set; }
         public bool FillGapOnly { get; set; }
+        public bool IsAllDay { get; set; }
+        public string ExternalKeyOrName { get; set; }
+        public string Note { get => Notes; set => Notes = value; }
+
+        public void SetGroup(Group group) => Group = group;
 
         /// <summary>Sets start (Unix seconds), duration, group, name and tags at once.</summary>
         public Activity Set(long startUnixSeconds, long durationSeconds, Group group, string name, params string[] tags)
@@ -273,11 +281,87 @@ namespace Finkit.ManicTime.Client.Plugins
 
 namespace Finkit.ManicTime.Client.ActivityTimelines
 {
-    public interface ISourceTypeRegistry
+    /// <summary>A kind of source the user can add a timeline from, with its help link.</summary>
+    public class SourceType
+    {
+        public SourceType(string typeName, Func<string> getDisplayName, int order)
+        {
+            TypeName = typeName;
+            GetDisplayName = getDisplayName;
+            Order = order;
+        }
+
+        public SourceType(string typeName, Func<string> getDisplayName, bool isHidden)
+            : this(typeName, getDisplayName, 0)
+        {
+            IsHidden = isHidden;
+        }
+
+        public string TypeName { get; }
+        public Func<string> GetDisplayName { get; }
+        public int Order { get; }
+        public bool IsHidden { get; }
+        public string HelpTopic { get; private set; }
+        public Func<string> GetHelpText { get; private set; }
+
+        public SourceType SetNavigateButtonAction(string helpTopic)
+        {
+            HelpTopic = helpTopic;
+            return this;
+        }
+
+        public SourceType SetHelpAddLink(WebLink link)
+        {
+            HelpTopic = link.Topic;
+            GetHelpText = link.GetText;
+            return this;
+        }
+
+        public SourceType AddHelpLink(string helpTopic, string text)
+        {
+            HelpTopic = helpTopic;
+            GetHelpText = () => text;
+            return this;
+        }
+    }
+
+    public class WebLink
+    {
+        public WebLink(Func<string> getText, string topic)
+        {
+            GetText = getText;
+            Topic = topic;
+        }
+
+        public Func<string> GetText { get; }
+        public string Topic { get; }
+    }
+
+    public class Logger
+    {
+        public static readonly Logger Instance = new Logger();
+
+        public void Error(Exception exception) => System.Diagnostics.Trace.WriteLine(exception);
+    }
+
+    public partial interface ISourceTypeRegistry
     {
         void Register(string typeName, IDayViewLoader loader);
         void Register(string typeName, IActivityFetcher fetcher);
         void Register(string typeName, Func<object> wizard);
+    }
+
+    public partial interface ISourceTypeRegistry
+    {
+        void RegisterSourceFactory(string typeName, IActivityFetcher fetcher);
+        void RegisterImporter(string typeName, IActivityFetcher fetcher);
+        void RegisterModalTimelineWizardController(string typeName, Func<object> wizard);
+        void RegisterWizard<T>(string typeName, Func<T> wizard) where T : class;
+        [Obsolete]
+        void RegisterWizardStepFactory(string typeName, IDayViewLoader loader);
+        void RegisterWizardButton(SourceType sourceType, string tooltipKey, Func<string> getDescription);
+        void RegisterSourceType(SourceType sourceType, object editor);
+        void Add(SourceType sourceType);
     }
 
     public partial class SourceTypeRegistry : ISourceTypeRegistry
@@ -305,6 +389,46 @@ namespace Finkit.ManicTime.Client.ActivityTimelines
             RegistrationLog.Add($"wizard {typeName}");
         }
 
+        public void RegisterSourceFactory(string typeName, IActivityFetcher fetcher) => Register(typeName, fetcher);
+
+        public void RegisterImporter(string typeName, IActivityFetcher fetcher) => Register(typeName, fetcher);
+
+        public void RegisterModalTimelineWizardController(string typeName, Func<object> wizard) => Register(typeName, wizard);
+
+        public void RegisterWizard<T>(string typeName, Func<T> wizard) where T : class => Register(typeName, () => wizard());
+
+        /// <summary>Hands the host the day-view loader of the type.</summary>
+        [Obsolete]
+        public void RegisterWizardStepFactory(string typeName, IDayViewLoader loader) => Register(typeName, loader);
+
+        public void RegisterWizardButton(SourceType sourceType, string tooltipKey, Func<string> getDescription) => Add(sourceType);
+
+        public void RegisterSourceType(SourceType sourceType, object editor) => Add(sourceType);
+
+        public void Add(SourceType sourceType)
+        {
+            SourceTypes.Add(sourceType);
+            RegistrationLog.Add($"source type {sourceType.TypeName}{(sourceType.HelpTopic == null ? "" : ", help " + sourceType.HelpTopic)}");
+        }
+
+        public List<SourceType> SourceTypes { get; } = new List<SourceType>();
+
         public IActivityFetcher GetFetcher(string typeName) => fetchers.GetValueOrDefault(typeName);
+    }
+}
+
+namespace Finkit.ManicTime.Client.Plugins.ImportDataWizardSteps
+{
+    /// <summary>The editor of a source type that runs its add-timeline wizard.</summary>
+    public class RunWizardSourceTypeEditor
+    {
+        public RunWizardSourceTypeEditor(Func<string> getDescription, Func<string> getName)
+        {
+            GetDescription = getDescription;
+            GetName = getName;
+        }
+
+        public Func<string> GetDescription { get; }
+        public Func<string> GetName { get; }
     }
 }

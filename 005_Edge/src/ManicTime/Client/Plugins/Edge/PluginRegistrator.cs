@@ -1,5 +1,5 @@
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
-using Oblatix.ManicTime.Shared.Plugins;
+using Finkit.ManicTime.Shared.Plugins;
 using Microsoft.Extensions.Logging;
 
 namespace ManicTime.Client.Plugins.Edge

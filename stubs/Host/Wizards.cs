@@ -1,0 +1,93 @@
+// Stand-in for the host client: the add-timeline wizard's page base and state. WPF: the views
+// do not run on Linux. Plain, not the real host; each form the pages call is offered.
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Threading.Tasks;
+using Finkit.ManicTime.Plugins.Timelines;
+
+namespace Finkit.ManicTime.Client.Views
+{
+    public enum MessageButtons
+    {
+        Ok,
+        Cancel,
+    }
+
+    public class DelegateCommand
+    {
+        private readonly Action execute;
+
+        public DelegateCommand(Action execute)
+        {
+            this.execute = execute;
+        }
+
+        public bool IsEnabled { get; set; } = true;
+
+        public void Execute()
+        {
+            if (IsEnabled)
+                execute();
+        }
+    }
+
+    /// <summary>What the wizard edits: one timeline, or the timelines it adds and updates.</summary>
+    public class TimelineEditorWizardState
+    {
+        public Timeline TimelineToEdit { get; set; }
+        public Timeline EditedTimeline { get => TimelineToEdit; set => TimelineToEdit = value; }
+        public Timeline CurrentTimeline { get => TimelineToEdit; set => TimelineToEdit = value; }
+        public List<Timeline> TimelinesToAdd { get; } = new List<Timeline>();
+        public List<Timeline> NewTimelines => TimelinesToAdd;
+        public List<Timeline> TimelinesToUpdate { get; } = new List<Timeline>();
+        public List<Timeline> UpdatedTimelines => TimelinesToUpdate;
+    }
+
+    /// <summary>One page of a wizard over a shared state.</summary>
+    public abstract class WizardModel<TState> : INotifyPropertyChanged where TState : new()
+    {
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public TState State { get; set; } = new TState();
+        public TState CurrentWizardState { get => State; set => State = value; }
+        public string Caption { get; set; }
+        public string ViewTitle { get => Caption; set => Caption = value; }
+        public string WindowTitle { get => Caption; set => Caption = value; }
+        public string Help { get; set; }
+        public string HelpInfoPage { get => Help; set => Help = value; }
+        public string HelpUrl { get => Help; set => Help = value; }
+        public bool IsNextEnabled { get; set; } = true;
+        public bool IsBackEnabled { get; set; } = true;
+        public MessageButtons? Result { get; private set; }
+        public object View { get; set; }
+
+        public virtual bool IsLastPage => false;
+
+        public virtual void OnViewLoaded(bool isReloaded)
+        {
+        }
+
+        public virtual Task<bool> CanMoveToNextPage() => Task.FromResult(true);
+
+        public abstract WizardModel<TState> GetNextPage();
+
+        public object GetView() => View;
+
+        public void Cancel() => OnCancel();
+
+        protected virtual void OnCancel()
+        {
+        }
+
+        protected void Close(MessageButtons result) => Result = result;
+
+        protected void OnPropertyChanged(string propertyName) =>
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+
+        protected void RaisePropertyChanged(string propertyName) => OnPropertyChanged(propertyName);
+
+        /// <summary>Tells the view to re-read every property.</summary>
+        protected void Refresh() => OnPropertyChanged(string.Empty);
+    }
+}
