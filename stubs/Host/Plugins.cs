@@ -47,6 +47,7 @@ namespace Finkit.ManicTime.Shared.Plugins
             var settingsFolder = Path.Combine(dataFolder, "Settings");
             Directory.CreateDirectory(settingsFolder);
             builder.Add(typeof(Finkit.ManicTime.Shared.AppSettings.GlobalAppSettings), new Finkit.ManicTime.Shared.AppSettings.GlobalAppSettings(settingsFolder));
+            builder.Add(typeof(Microsoft.Extensions.Logging.ILoggerFactory), Microsoft.Extensions.Logging.Abstractions.NullLoggerFactory.Instance);
             builder.DataFolder = dataFolder;
             return builder;
         }
