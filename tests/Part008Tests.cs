@@ -9,9 +9,13 @@ using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 using Plugins.Socket;
 using Xunit;
 
+// Plug-ins keep process-wide state (the socket server, settings read from the environment), so
+// test classes run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Tests
 {
-    public class SocketTests
+    public class Part008Tests
     {
         private static readonly Lazy<Finkit.ManicTime.Shared.ObjectBuilding.ObjectBuilder> Host = new(() =>
         {
