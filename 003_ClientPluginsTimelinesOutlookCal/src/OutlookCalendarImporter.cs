@@ -88,22 +88,22 @@ namespace ClientPlugins.Timelines.OutlookCalendar
 
                     // A folder with no store reads the current user's default calendar; 9 is
                     // passed as the folder kind to GetDefaultFolder.
-                    if(folder.Store is null)
+                    if(folder.OutlookCalendarId is null)
                     {
                         olFolder = InvokeMember(mapi, "GetDefaultFolder", BindingFlags.InvokeMethod, 9);
                     }
                     else
                     {
-                        olFolder = InvokeMember(session, "GetSharedDefaultFolder", BindingFlags.InvokeMethod, folder.Store);
+                        olFolder = InvokeMember(session, "GetSharedDefaultFolder", BindingFlags.InvokeMethod, folder.OutlookCalendarId);
                     }
 
                     object items = InvokeMember(olFolder, "Items", BindingFlags.InvokeMethod, null);
 
                     var gr = getNewGroup();
-                    gr.Name = folder.CalendarFolderName;
+                    gr.Name = folder.Name;
                     gr.ParentExternalKeyOrName = gr.Name;
                     gr.ColorArgb = Color.FromArgb(0xC8, 0xC8, 0xCC).ToArgb();
-                    gr.ExternalKeyOrName = folder.Store;
+                    gr.ExternalKeyOrName = folder.OutlookCalendarId;
                     // Each calendar replaces the default group, so uncategorized items from this
                     // folder go to this folder's group.
                     groups.SetDefaultGroup(gr);
@@ -259,7 +259,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                     {
                         object storeEntryId = InvokeMember(subf, "StoreID", BindingFlags.GetProperty);
 
-                        folders.Add(new OutlookCalendarFolder() { CalendarFolderName = (String.IsNullOrWhiteSpace(storeName)) ? name.ToString() : storeName + "/" + name, Store = storeEntryId.ToString() });
+                        folders.Add(new OutlookCalendarFolder() { Name = (String.IsNullOrWhiteSpace(storeName)) ? name.ToString() : storeName + "/" + name, Id = storeEntryId.ToString() });
                     }
 
                     object subFolders = InvokeMember(subf, "Folders", BindingFlags.GetProperty);

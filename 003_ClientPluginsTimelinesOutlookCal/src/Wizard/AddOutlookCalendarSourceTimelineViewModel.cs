@@ -141,21 +141,21 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
             base.OnViewLoaded(isReloaded);
 
             var outlookCalendars = OutlookCalendarTimeline.GetInstalledCalendars()
-                .Select(folder => new OutlookCalendarModelItem { Folder = folder })
+                .Select(folder => new OutlookCalendarModelItem { OutlookCalendarFolder = folder })
                 .ToList();
 
             this.OutlookCalendars = outlookCalendars;
 
             // A lone installed calendar is preselected so the user can finish without ticking it.
             if (this.OutlookCalendars.Count() == 1)
-                this.OutlookCalendars[0].IsSelected = true;
+                this.OutlookCalendars[0].IsChecked = true;
 
             // When editing, earlier choices replace the defaults set in the constructor.
             if (this.CurrentWizardState.CurrentTimeline != null)
             {
                 this.OutlookCalendars
                     .Where(OutlookCalendarIsConfigured)
-                    .Each(calendar => calendar.IsSelected = true);
+                    .Each(calendar => calendar.IsChecked = true);
 
                 // An empty stored title falls back to the calendar name rather than the add-new
                 // title.
@@ -164,7 +164,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
                 var updateIntervalTimeSpan = this.CurrentWizardState.CurrentTimeline.UpdateInterval;
                 // The interval is shown in whole minutes, for example 00:10:00 becomes "10".
                 this.UpdateInterval = updateIntervalTimeSpan.TotalMinutes.ToString();
-                this.UseCategories = ((OutlookCalendarTimeline)this.CurrentWizardState.CurrentTimeline).AddIntegrationCategories;
+                this.UseCategories = ((OutlookCalendarTimeline)this.CurrentWizardState.CurrentTimeline).UseCategories;
             }
 
             // MultipleCalendars is computed from OutlookCalendars, so the view is told to re-read
@@ -185,7 +185,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
             var currentTimeline = (OutlookCalendarTimeline)this.CurrentWizardState.CurrentTimeline;
             // SingleOrDefault throws if the timeline holds the same Id twice; the exception is
             // caught in CommitChangesSafe and shown as Error.
-            var outlookCalendar = currentTimeline?.OutlookCalendars.SingleOrDefault(calendar => calendar.Id == id);
+            var outlookCalendar = currentTimeline?.OutlookCalendars.SingleOrDefault(calendar => calendar.OutlookCalendarId == id);
 
             if (outlookCalendar != null)
                 return outlookCalendar.Placement;
@@ -200,7 +200,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
             try
             {
                 var selectedCalendars = this.OutlookCalendars
-                    .Where(c => c.IsSelected)
+                    .Where(c => c.IsChecked)
                     .Select(SelectionFromModel)
                     .ToList();
 
@@ -215,8 +215,8 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
                 {
                     // A new timeline is created before the test read, so if GetActivities throws
                     // it is not added to NewTimelines.
-                    timeline = (OutlookCalendarTimeline)_timelineFactory.AddNew(TimelineType.OutlookCalendar, TimelineType.OutlookCalendar); //add new
-                    timeline.TypeName = TimelineType.OutlookCalendar;
+                    timeline = (OutlookCalendarTimeline)_timelineFactory.AddNew(OutlookCalendarLoaderPlugin.TimelineTypeName, OutlookCalendarLoaderPlugin.TimelineTypeName); //add new
+                    timeline.TypeName = OutlookCalendarLoaderPlugin.TimelineTypeName;
                 }
                 else
                 {
@@ -232,7 +232,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
 
                 timeline.OutlookCalendars = selectedCalendars;
 
-                timeline.AddIntegrationCategories = this.UseCategories;
+                timeline.UseCategories = this.UseCategories;
                 // Clearing the sync token makes the next refresh start over for the changed
                 // calendar set.
                 timeline.SyncToken = "";
@@ -281,7 +281,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
         /// </summary>
         private bool OutlookCalendarIsConfigured(OutlookCalendarModelItem a)
         {
-            return ((OutlookCalendarTimeline)this.CurrentWizardState.CurrentTimeline).OutlookCalendars.Any(cal => cal.Id == a.Folder.Id);
+            return ((OutlookCalendarTimeline)this.CurrentWizardState.CurrentTimeline).OutlookCalendars.Any(cal => cal.OutlookCalendarId == a.OutlookCalendarFolder.Id);
         }
 
         private bool TestConnection()
@@ -313,9 +313,9 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
         {
             return new OutlookCalendar
             {
-                FriendlyName = selection.Folder.Name,
-                Id = selection.Folder.Id,
-                Placement = CompareCalendars(selection.Folder.Id),
+                Name = selection.OutlookCalendarFolder.Name,
+                OutlookCalendarId = selection.OutlookCalendarFolder.Id,
+                Placement = CompareCalendars(selection.OutlookCalendarFolder.Id),
             };
         }
         #endregion
