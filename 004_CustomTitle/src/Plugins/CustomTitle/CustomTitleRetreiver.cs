@@ -40,6 +40,12 @@ namespace Plugins.CustomTitle
         private string LocalRulesFilePath => m_localRulesFilePath ??= GetLocalRulesFilePath();
         public string GetLocalRulesFilePath() => Path.Combine(m_localRulesDir, StringTable.GetString(34274));
 
+        // The mapping file the plug-in migrates and creates is the local rules file.
+        public string MappingFilePath => LocalRulesFilePath;
+
+        // A new mapping file holds no rules.
+        public const string DefaultMappings = "";
+
         // rules info
         private RuleEntry[] m_rules;
         /// <summary>
@@ -67,7 +73,7 @@ namespace Plugins.CustomTitle
                 if (Rules == null)
                     return null;
 
-                if (m_cache[application] is DocumentInfo documentInfo)
+                if (m_cache.GetOrClearFromCache(application) is DocumentInfo documentInfo)
                     return documentInfo;
 
                 // Pattern is a case-insensitive process name, not a regex. Rules run in file
@@ -148,9 +154,9 @@ namespace Plugins.CustomTitle
                             };
 
                             // A file not found in the jump list is returned but not cached, so the
-                            // lookup is tried again on the next call.
-                            if (found && (jumpListTitle != null || m_cache.CanStore(true)))
-                                m_cache[application] = documentInfo;
+                            // lookup is tried again on the next call, until the retries run out.
+                            if (found && (jumpListTitle != null || m_cache.CheckJumpListFileRetryExceeded(true)))
+                                m_cache.Cache(application, documentInfo);
 
                             return documentInfo;
                         }
@@ -164,7 +170,7 @@ namespace Plugins.CustomTitle
                             };
 
                             // Without a jump-list retriever, every hit is cached.
-                            m_cache[application] = documentInfo;
+                            m_cache.Cache(application, documentInfo);
                             return documentInfo;
                         }
                     }
@@ -207,8 +213,8 @@ namespace Plugins.CustomTitle
                 // Drops any earlier watcher so only one subscription calls ReadFile.
                 DisableFileWatcher();
 
-                m_commonRulesFileWatcher = CustomTitleFileWatcher.Create(CommonRulesFilePath);
-                m_commonRulesFileWatcher.AddUpdatedEvent(ReadFile);
+                m_commonRulesFileWatcher = new CustomTitleFileWatcher(CommonRulesFilePath);
+                m_commonRulesFileWatcher.Changed += ReadFile;
 
                 m_commonRulesFileWatcher.Start();
             }
@@ -226,8 +232,8 @@ namespace Plugins.CustomTitle
             if (watcher is null)
                 return;
 
-            watcher.DisposeUpdatedEvent(ReadFile);
-            watcher.Dispose();
+            watcher.Changed -= ReadFile;
+            watcher.Stop();
 
             // Clearing the field makes a second Dispose a no-op.
             m_commonRulesFileWatcher = null;

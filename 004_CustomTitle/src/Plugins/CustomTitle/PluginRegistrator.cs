@@ -18,8 +18,8 @@ namespace Plugins.CustomTitle
         public PluginRegistrator(GlobalAppSettings appSettings, IServiceRegistry serviceRegistry, PluginContext pluginContext)
         {
             IGlobalAppSettingsSnapshot settings = appSettings.CreateSnapshot(null, false);
-            _jumpListRecentFileRetriever = new JumpListRecentFileRetriever();
-            _customTitleRetreiver = new CustomTitleRetreiver(pluginContext.GetLogger(), pluginContext.MonitoringPoints, _jumpListRecentFileRetriever);
+            _jumpListRecentFileRetriever = new JumpListRecentFileRetriever(Path.Combine(pluginContext.DataFolder, "JumpLists"));
+            _customTitleRetreiver = new CustomTitleRetreiver(settings.SettingsFolder, pluginContext.DataFolder, _jumpListRecentFileRetriever);
             serviceRegistry.RegisterInstance<IDocumentRetreiver>(_customTitleRetreiver);
             // Migration must run before the default file is created, or the new path would always
             // exist and a customised old file could overwrite only the defaults.
