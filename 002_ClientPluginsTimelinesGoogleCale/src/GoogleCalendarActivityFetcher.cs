@@ -43,10 +43,10 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             for (int date = endDate; date >= startDate; date--)      
             {
                 var googleCalendarTimeline = (GoogleCalendarTimeline)timeline;
-                var activities = _googleCalendarImporter.GetActivities(googleCalendarTimeline.CalendarId,
+                var activities = _googleCalendarImporter.GetEvents(googleCalendarTimeline.UserId,
                     () => _timelineEntityFactory.Create<Group>(timeline),
                     () => _timelineEntityFactory.Create<Activity>(timeline),
-                    googleCalendarTimeline.CalendarName,
+                    googleCalendarTimeline.CalendarsToShow,
                     date.ToDateTimeOffsetDateFrom19700101UtcDate().Add(offset),
                     (date + 1).ToDateTimeOffsetDateFrom19700101UtcDate().Add(offset)
                 );

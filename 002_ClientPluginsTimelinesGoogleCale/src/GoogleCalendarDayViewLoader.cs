@@ -47,7 +47,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                                 var googleCalendarTimeline = (GoogleCalendarTimeline)timeline;
                                 // The range is passed through unshifted, unlike the fetcher's day
                                 // windows, and the result carries no folders.
-                                var dayViewResult = new DayViewLoadResult(_googleCalendarImporter.GetActivities(googleCalendarTimeline.CalendarId, () => _timelineEntityFactory.Create<Group>(timeline), () => _timelineEntityFactory.Create<Activity>(timeline), googleCalendarTimeline.CalendarName
+                                var dayViewResult = new DayViewLoadResult(_googleCalendarImporter.GetEvents(googleCalendarTimeline.UserId, () => _timelineEntityFactory.Create<Group>(timeline), () => _timelineEntityFactory.Create<Activity>(timeline), googleCalendarTimeline.CalendarsToShow
                                 , fromLocalTime, toLocalTime), new Folder[0], null);
 
                                 onLoadComplete(new[] { timeline }

@@ -38,8 +38,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             // The service result is materialized once before each calendar is flattened into its
             // activities.
             return googleCalendarService
-                .GetEvents(timelineKey, from, to, calendarIds)
-                .ToArray()
+                .GetCalendarEvents(timelineKey, from, to, calendarIds)
+                .GetAwaiter().GetResult()
                 .SelectMany(CalendarGroupToActivities)
                 .ToArray();
 

@@ -31,9 +31,11 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             PluginContext pluginContext,
             IServiceRegistry serviceRegistry)
         {
-            // A single service instance is built with the plugin's proxy settings and registered
-            // further down, so the importer and the other consumers share it.
-            var googleCalendarService = new GoogleCalendarService(ProxySettingsHelper.CreateProxySettingsFromPluginContext(pluginContext));
+            // A single service instance is built with the plugin's data folder as its token store
+            // and registered at once, so the importer and the other consumers share it.
+            var googleCalendarService = new GoogleCalendarService(pluginContext.DataFolder);
+            serviceRegistry.RegisterInstance(googleCalendarService);
+            serviceRegistry.RegisterInstance<GoogleCalendarImporter>();
             var dayViewLoader = objectBuilder.Build<GoogleCalendarDayViewLoader>();
 
             // The display name is resolved through the translator each time it is requested, not
@@ -47,7 +49,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             // its identifier.
             timelineTypeRegistry.RegisterTimelineFactory(TimelineTypeName, () =>
             {
-                return new GoogleCalendarTimeline(timelineType, "GoogleCalendarTimelineName", "GoogleCalendarTimelineDescription", timeline => timeline.Key);
+                return new GoogleCalendarTimeline(timelineType, TimelineTypeName, "GoogleCalendarTimelineDescription", timeline => timeline.Key);
             });
 
             // Entities for this timeline type are single-group activities, each created with no
@@ -64,9 +66,6 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                 .SetNavigateButtonAction(WebTopics.HelpAddGoogleTimeline), "TimelineSourceNewButtonTooltip",
                 () => TranslatorExtensions.Get(translator, "GoogleCalendarSourceNewButtonDescription")
             );
-
-            serviceRegistry.RegisterInstance(googleCalendarService);
-            serviceRegistry.RegisterInstance<GoogleCalendarImporter>();
 
             // The day view loader is attached to the same timelineType instance that the timeline
             // factory captures.

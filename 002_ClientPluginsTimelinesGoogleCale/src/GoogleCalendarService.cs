@@ -89,10 +89,10 @@ namespace ClientPlugins.Timelines.GoogleCalendar {
 				var bgColor = CalendarColors[calendar.ColorId].Background;
 
 				var calendarGroup = new CalendarGroup {
-					CalendarId = calendar.Id,
-					CalendarLabel = calendar.Summary,
-					Color = (Color)ColorConverter.ConvertFromString( bgColor ),
-					Events = events.Select( CalendarEvent.FromGoogleEvent ).ToArray()
+					Id = calendar.Id,
+					Title = calendar.Summary,
+					Color = bgColor.ToRgb(),
+					CalendarEvents = events.Select( CalendarEvent.FromGoogleEvent ).ToArray()
 				};
 
 				calendarEvents.Add( calendarGroup );

@@ -20,6 +20,13 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             set => SetPropertyValue("CALENDARS_TO_SHOW", value);
         }
 
+        /// <summary>The key of the account's token in the plug-in's token store.</summary>
+        public string UserId
+        {
+            get => GetPropertyValueOrDefault<string>("USER_ID");
+            set => SetPropertyValue("USER_ID", value);
+        }
+
         public GoogleCalendarTimeline(TimelineType timelineType, string typeName, string genericTypeName, Func<Timeline, string> getDefaultDisplayName) :
             base(timelineType, typeName, genericTypeName, getDefaultDisplayName)
         {

@@ -53,7 +53,20 @@ namespace Finkit.ManicTime.Shared.Plugins
 
         /// <summary>Every class of the assembly marked [Plugin].</summary>
         public static Type[] FindPlugins(System.Reflection.Assembly assembly) =>
-            assembly.GetTypes().Where(t => t.IsDefined(typeof(PluginAttribute), false)).OrderBy(t => t.FullName).ToArray();
+            LoadableTypes(assembly).Where(t => t.IsDefined(typeof(PluginAttribute), false)).OrderBy(t => t.FullName).ToArray();
+
+        /// <summary>The assembly's types that load here: those built on WPF types do not on Linux.</summary>
+        internal static Type[] LoadableTypes(System.Reflection.Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetTypes();
+            }
+            catch (System.Reflection.ReflectionTypeLoadException ex)
+            {
+                return ex.Types.Where(t => t != null).ToArray();
+            }
+        }
 
         /// <summary>Builds one plug-in as the host does, handing it its own context.</summary>
         public static object Load(ObjectBuilder builder, Type pluginType)
@@ -144,7 +157,7 @@ namespace Finkit.ManicTime.Shared.ObjectBuilding
             if (type.IsInterface || type.IsAbstract)
             {
                 // A host service nobody registered is the host's own class that implements it.
-                var implementation = typeof(ObjectBuilder).Assembly.GetTypes()
+                var implementation = Finkit.ManicTime.Shared.Plugins.PluginHost.LoadableTypes(typeof(ObjectBuilder).Assembly)
                     .FirstOrDefault(t => !t.IsAbstract && !t.IsInterface && type.IsAssignableFrom(t) && t.GetConstructors().Length > 0)
                     ?? throw new InvalidOperationException($"Nothing is registered for {type.FullName}.");
                 var built = Resolve(implementation);

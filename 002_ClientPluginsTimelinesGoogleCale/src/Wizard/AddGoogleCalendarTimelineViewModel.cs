@@ -177,21 +177,21 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
             var timeline = (GoogleCalendarTimeline)State.TimelineToEdit;
             if (timeline == null)
             {
-                CalendarList = await _googleCalendarService.GetCalendars(_userId);
+                CalendarList = await _googleCalendarService.GetCalendarList(_userId);
             }
             else
             {
                 // An existing timeline lists calendars under the account it was created with, not
                 // this page's new identifier.
-                CalendarList = await _googleCalendarService.GetCalendars(timeline.UserId);
+                CalendarList = await _googleCalendarService.GetCalendarList(timeline.UserId);
 
-                if (timeline.AcceptedCalendars != null)
+                if (timeline.CalendarsToShow != null)
                 {
                     // Pre-ticks the calendars the timeline already accepts. Ids that are no longer
                     // returned are simply not shown.
                     CalendarList.Each(item =>
                     {
-                        if (timeline.AcceptedCalendars.Contains(item.Id))
+                        if (timeline.CalendarsToShow.Contains(item.Id))
                             item.IsSelected = true;
                     });
                 }
@@ -202,7 +202,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 
         private async Task<bool> AuthorizeAsync(CancellationToken token)
         {
-            var credential = await _googleCalendarService.Initialize(_userId, token);
+            var credential = await _googleCalendarService.GetCredentialsAsync(_userId, token);
 
             _credential = credential;
             return _credential != null;
@@ -230,8 +230,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
                 if (_credential == null)
                     return false;
 
-                calTimeline = (GoogleCalendarTimeline)_timelineFactory.GetTimelineOfType(nameof(GoogleCalendarTimeline), "Google Calendar");
-                calTimeline.TypeName = nameof(GoogleCalendarTimeline);
+                calTimeline = (GoogleCalendarTimeline)_timelineFactory.GetTimelineOfType(GoogleCalendarLoaderPlugin.TimelineTypeName, "Google Calendar");
+                calTimeline.TypeName = GoogleCalendarLoaderPlugin.TimelineTypeName;
                 calTimeline.UserId = _userId;
                 calTimeline.Description = "";
             }
@@ -255,7 +255,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
                 return false;
             }
 
-            calTimeline.AcceptedCalendars = acceptedCalendars.Select(c => c.Id).ToArray();
+            calTimeline.CalendarsToShow = acceptedCalendars.Select(c => c.Id).ToArray();
 
             // New timelines are queued for adding and edited ones for updating. The wizard state
             // applies them after this last page.
