@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Exchange365WS;
+using ClientPlugins.Timelines.ExchangeCalendar.Exchange365WS;
 using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Plugins.Groups;
 
@@ -28,7 +28,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             if (timeline.Properties.TryGetValue("Password", out object password)
                 && timeline.Properties.TryGetValue("Username", out object username))
             {
-                var exchangeCalendarItems = ExchangeCalendarService.GetEvents((string)username, decryptPassword((string)password), from, to);
+                var exchangeCalendarItems = LegacyApi.ExchangeCalendarService.GetCalendarItems((string)username, decryptPassword((string)password), from, to);
 
                 return GetEvents(getNewActivity, getNewGroup, exchangeCalendarItems.ToArray(), from, to, dayStartShift);
             }
@@ -93,7 +93,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         private static Activity[] GetEvents(
             Func<Activity> getNewActivity,
             Func<Group> getNewGroup,
-            Office365CalendarItem[] exchangeCalendarItems,
+            Office365CalendarEvent[] exchangeCalendarItems,
             DateTime from,
             DateTime to,
             TimeSpan dayStartShift)
@@ -108,9 +108,9 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             {
                 var calItem = exchangeCalendarItems[i];
 
-                // Items missing a start or an end are skipped, as are items outside the range.
-                // Office 365 times use LocalTime with no day start shift.
-                if (calItem.Start == null || calItem.End == null || calItem.Start.LocalTime >= to || calItem.End.LocalTime <= from)
+                // Items outside the range are skipped.
+                // Office 365 times use local time with no day start shift.
+                if (calItem.Start.LocalDateTime >= to || calItem.End.LocalDateTime <= from)
                 {
                     continue;
                 }
@@ -125,8 +125,8 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 
                 newActivity.TagKeywords = calItem.Title;
                 newActivity.Notes = calItem.EmailAddress;
-                newActivity.Start = calItem.Start.LocalTime < from ? from : calItem.Start.LocalTime;
-                newActivity.End = calItem.End.LocalTime > to ? to : calItem.End.LocalTime;
+                newActivity.Start = calItem.Start.LocalDateTime < from ? from : calItem.Start.LocalDateTime;
+                newActivity.End = calItem.End.LocalDateTime > to ? to : calItem.End.LocalDateTime;
                 newActivity.FillGapOnly = false;
 
                 activities.Add(newActivity);

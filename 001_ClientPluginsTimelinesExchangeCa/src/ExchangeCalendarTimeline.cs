@@ -1,3 +1,4 @@
+using Finkit.ManicTime.Common;
 using Finkit.ManicTime.Plugins.Timelines;
 using System;
 
@@ -47,6 +48,15 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             get { return this.GetPropertyValueOrDefault<string>("ExchangeCalendarId"); }
             set { this.Properties["ExchangeCalendarId"] = value; }
         }
+        public string AccountId
+        {
+            get { return this.GetPropertyValueOrDefault<string>("AccountId"); }
+            set { this.Properties["AccountId"] = value; }
+        }
+        /// <summary>
+        /// One timeline shows one calendar.
+        /// </summary>
+        public int GetTimelinesTobeCreated() => Constants.Basic.OneTimeline;
         public ExchangeCalendarTimeline(
             TimelineType timelineType,
             string typeName,

@@ -31,6 +31,28 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 			this.timelinesMessageClient = timelinesMessageClient;
 		}
 
+		/// <summary>
+		/// Someone is signed in once the credentials hold an access token, expired or not: a request
+		/// renews it first.
+		/// </summary>
+		public bool IsUserLoggedIn() => !string.IsNullOrEmpty(globCredentials.AccessToken);
+
+		/// <summary>
+		/// The events between two instants. The credentials are the shared ones this service signs in with.
+		/// </summary>
+		public async Task<Office365CalendarEvent[]> GetCalendarEvents(Office365Credentials credentials, DateTimeOffset from, DateTimeOffset to,
+			CancellationToken cancellationToken)
+		{
+			var items = await GetCalendarItems(from.UtcDateTime, to.UtcDateTime).WaitAsync(cancellationToken).ConfigureAwait(false);
+			return items.Select(item => new Office365CalendarEvent(item)).ToArray();
+		}
+
+		/// <summary>
+		/// The events between two times, for the importer; credentials renewed on the way are saved on the timeline.
+		/// </summary>
+		public Office365CalendarEvent[] GetEvents(DateTime from, DateTime to, ExchangeCalendarTimeline timeline) =>
+			GetCalendarItems(from, to, timeline).GetAwaiter().GetResult().Select(item => new Office365CalendarEvent(item)).ToArray();
+
 		public async Task<Office365CalendarItem[]> GetCalendarItems(DateTime from, DateTime to, ExchangeCalendarTimeline timeline = null)
 		{
 			// request new token if expired first
@@ -76,14 +98,14 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 
 			// Renews when the token has already expired or will expire within the margin, so a
 			// token cannot lapse between this check and the request below.
-			if (globCredentials.ExpiresOn < DateTime.UtcNow.Add(margin))
+			if (globCredentials.ValidUntilUtc < DateTime.UtcNow.Add(margin))
 			{
 				// Without a token cache there is nothing to renew silently, so a full token
 				// request is made instead.
-				if (globCredentials.TokenCache == null)
-					await authentication.RequestToken().ConfigureAwait(false);
+				if (globCredentials.SerializedTokenCache == null)
+					await authentication.AuthenticateAsync().ConfigureAwait(false);
 				else
-					await authentication.RequestTokenIfRequired(false).ConfigureAwait(false);
+					await authentication.RefreshTokenSilentlyAsync(false).ConfigureAwait(false);
 
 				// Credentials are copied onto the timeline only after a renewal and only when a
 				// timeline was passed in; callers without a timeline just get the refreshed global
@@ -100,10 +122,10 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 		private void UpdateTimeline(ExchangeCalendarTimeline timeline)
 		{
 			timeline.AccessToken = globCredentials.AccessToken;
-			timeline.ExpiresOn = globCredentials.ExpiresOn.ToString();
+			timeline.ValidUntilUtc = globCredentials.ValidUntilUtc.ToString();
 			// Each cache byte is widened to an int, so the stored array has one element per byte.
-			timeline.TokenCache = globCredentials.TokenCache.Select(b => (int)b).ToArray();
-			timeline.AccountId = globCredentials.AccountId;
+			timeline.SerializedTokenCache = globCredentials.SerializedTokenCache.Select(b => (int)b).ToArray();
+			timeline.AccountId = globCredentials.Email;
 
 			// Blocks on the update so the saved version is known before returning.
 			Timeline savedTimeline = timelinesMessageClient.UpdateTimelineAsync(timeline, CancellationToken.None).Result;

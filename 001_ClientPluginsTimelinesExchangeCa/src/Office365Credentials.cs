@@ -46,7 +46,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         {
             try
             {
-                this.ValidUntilUtc = DateTimeOffset.Parse(timeline.ApiKeyValidUntilUtc);
+                this.ValidUntilUtc = DateTimeOffset.Parse(timeline.ValidUntilUtc);
             }
             catch (FormatException)
             { 
@@ -54,12 +54,11 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                 this.ValidUntilUtc = DateTimeOffset.MinValue;
             }
 
-            this.AccessToken = timeline.ApiKey;
-            // Each char is narrowed to one byte, so the string is expected to hold one byte value
-            // per char.
-            this.SerializedTokenCache = timeline.ApiKeyTokenCache.Select(x => (byte)x).ToArray();
+            this.AccessToken = timeline.AccessToken;
+            // Each int is narrowed back to the byte it was widened from when the timeline was saved.
+            this.SerializedTokenCache = timeline.SerializedTokenCache.Select(x => (byte)x).ToArray();
             // Email is not set here. It only comes from an authentication result.
-            this.TokenCacheFormat = timeline.ApiKeyTokenCacheFormat;
+            this.TokenCacheFormat = timeline.SerializedTokenCacheFormat;
         }
     }
 }

@@ -53,7 +53,14 @@ namespace Finkit.ManicTime.Shared.Plugins
 
         /// <summary>Every class of the assembly marked [Plugin].</summary>
         public static Type[] FindPlugins(System.Reflection.Assembly assembly) =>
-            assembly.GetTypes().Where(t => t.IsDefined(typeof(PluginAttribute), false)).OrderBy(t => t.FullName).ToArray();
+            LoadableTypes(assembly).Where(t => t.IsDefined(typeof(PluginAttribute), false)).OrderBy(t => t.FullName).ToArray();
+
+        /// <summary>The assembly's types, leaving out those whose base cannot load here (WPF views).</summary>
+        public static Type[] LoadableTypes(System.Reflection.Assembly assembly)
+        {
+            try { return assembly.GetTypes(); }
+            catch (System.Reflection.ReflectionTypeLoadException ex) { return ex.Types.Where(t => t != null).ToArray(); }
+        }
 
         /// <summary>Builds one plug-in as the host does, handing it its own context.</summary>
         public static object Load(ObjectBuilder builder, Type pluginType)
@@ -144,7 +151,7 @@ namespace Finkit.ManicTime.Shared.ObjectBuilding
             if (type.IsInterface || type.IsAbstract)
             {
                 // A host service nobody registered is the host's own class that implements it.
-                var implementation = typeof(ObjectBuilder).Assembly.GetTypes()
+                var implementation = Finkit.ManicTime.Shared.Plugins.PluginHost.LoadableTypes(typeof(ObjectBuilder).Assembly)
                     .FirstOrDefault(t => !t.IsAbstract && !t.IsInterface && type.IsAssignableFrom(t) && t.GetConstructors().Length > 0)
                     ?? throw new InvalidOperationException($"Nothing is registered for {type.FullName}.");
                 var built = Resolve(implementation);
@@ -152,7 +159,10 @@ namespace Finkit.ManicTime.Shared.ObjectBuilding
                 return built;
             }
 
-            var constructor = type.GetConstructors().OrderByDescending(c => c.GetParameters().Length).FirstOrDefault()
+            // Like the host's container, a constructor taking only services (no values or strings) comes first.
+            var constructor = type.GetConstructors()
+                                  .OrderByDescending(c => c.GetParameters().All(p => !p.ParameterType.IsValueType && p.ParameterType != typeof(string)))
+                                  .ThenByDescending(c => c.GetParameters().Length).FirstOrDefault()
                               ?? throw new InvalidOperationException($"{type.FullName} has no public constructor.");
             var arguments = constructor.GetParameters().Select(p => Resolve(p.ParameterType)).ToArray();
             var instance = constructor.Invoke(arguments);

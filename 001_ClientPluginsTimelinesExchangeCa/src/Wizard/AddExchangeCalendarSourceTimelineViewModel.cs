@@ -167,11 +167,11 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
             var exchangeCalendarTimeline = (ExchangeCalendarTimeline)State.EditedTimeline;
 
             // Credentials 
-            if (exchangeCalendarTimeline.AccountInformation != null)
-                _credentials.Load(exchangeCalendarTimeline);
+            if (exchangeCalendarTimeline.SerializedTokenCache != null)
+                _credentials.SetGlobalCredentialsFromTimelineOptions(exchangeCalendarTimeline);
 
             // Marks the page as editing an existing timeline, which makes TestConnection pass
-            // false to AcquireTokenAsync.
+            // false to RefreshTokenSilentlyAsync.
             _update = true;
             Refresh();
         }
@@ -188,7 +188,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
             try
             {
                 // Sign in user and request token to acess to api
-                await _authentication.AcquireTokenAsync(!_update).ConfigureAwait(false);
+                await _authentication.RefreshTokenSilentlyAsync(!_update).ConfigureAwait(false);
                 // Fetches a zero-length range from now to now, so only the call's success counts,
                 // not the items returned.
                 await _office365CalenderService.GetCalendarItems(Clock.Now().DateTime, Clock.Now().DateTime, null);
