@@ -160,7 +160,10 @@ namespace Finkit.ManicTime.Shared.ObjectBuilding
                 return built;
             }
 
-            var constructor = type.GetConstructors().OrderByDescending(c => c.GetParameters().Length).FirstOrDefault()
+            // Like the host's container, a constructor taking only services (no values or strings) comes first.
+            var constructor = type.GetConstructors()
+                                  .OrderByDescending(c => c.GetParameters().All(p => !p.ParameterType.IsValueType && p.ParameterType != typeof(string)))
+                                  .ThenByDescending(c => c.GetParameters().Length).FirstOrDefault()
                               ?? throw new InvalidOperationException($"{type.FullName} has no public constructor.");
             var arguments = constructor.GetParameters().Select(p => Resolve(p.ParameterType)).ToArray();
             var instance = constructor.Invoke(arguments);
