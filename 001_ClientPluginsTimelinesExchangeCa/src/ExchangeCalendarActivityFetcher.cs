@@ -17,7 +17,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 {
     /// <summary>
     /// Builds tagged activities for one timeline from the user's calendar events between two
-    /// Unix-second bounds.
+    /// day numbers.
     /// </summary>
     public class ExchangeCalendarActivityFetcher : IActivityFetcher
     {
@@ -44,9 +44,9 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         /// </summary>
         public IEnumerable<Activity> Enumerate(Timeline timeline, int startDate, int endDate, string? query, bool matchAdditionalData)
         {
-            // Blocks the calling thread until the calendar request finishes. Bounds are read as
-            // UTC seconds, so 0 means 1970-01-01T00:00:00Z.
-            var calendarItems = _office365CalendarService.GetCalendarEvents(_credentials, DateTimeOffset.FromUnixTimeSeconds(startDate), DateTimeOffset.FromUnixTimeSeconds(endDate), CancellationToken.None).ConfigureAwait(false).GetAwaiter().GetResult();
+            // Blocks the calling thread until the calendar request finishes. Bounds are day numbers
+            // since 1970-01-01 (UTC), both days included, as for every activity fetcher.
+            var calendarItems = _office365CalendarService.GetCalendarEvents(_credentials, DateTimeOffset.UnixEpoch.AddDays(startDate), DateTimeOffset.UnixEpoch.AddDays(endDate + 1), CancellationToken.None).ConfigureAwait(false).GetAwaiter().GetResult();
 
             Func<Group> groupCreator = () =>
             {
