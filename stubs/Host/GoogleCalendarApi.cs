@@ -121,7 +121,6 @@ namespace Google.Apis.Calendar.v3.Data
     public class ColorDefinition
     {
         public string Background { get; set; }
-        public string Foreground { get; set; }
     }
 
     public class Colors

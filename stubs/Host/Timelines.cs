@@ -109,11 +109,7 @@ namespace Finkit.ManicTime.Plugins.Timelines
             RegistrationLog.Add($"entity factory {typeName}: {typeof(T).Name}");
         }
 
-        public void RegisterLoaderFactory(TimelineType timelineType, IDayViewLoader loader)
-        {
-            loaders[timelineType.TypeName] = loader;
-            RegistrationLog.Add($"day-view loader {timelineType.TypeName}: {loader.GetType().Name}");
-        }
+        public void RegisterLoaderFactory(TimelineType timelineType, IDayViewLoader loader) => AddLoader(timelineType.TypeName, loader);
 
         public Timeline CreateTimeline(string typeName) =>
             timelineFactories.TryGetValue(typeName, out var factory) ? factory() : throw new KeyNotFoundException($"No timeline factory for {typeName}.");

@@ -54,32 +54,22 @@ namespace Plugins.CustomTitle
         }
 
         /// <summary>The main window of the application's process; zero when it has none or is gone.</summary>
-        public static IntPtr GetTopWindowHandle(ApplicationInfo applicationInfo)
-        {
-            if (applicationInfo.ProcessId is not int processId)
-                return IntPtr.Zero;
+        public static IntPtr GetTopWindowHandle(ApplicationInfo applicationInfo) =>
+            applicationInfo.ProcessId is int processId ? FromProcess(processId, process => process.MainWindowHandle, IntPtr.Zero) : IntPtr.Zero;
 
-            try
-            {
-                using var process = Process.GetProcessById(processId);
-                return process.MainWindowHandle;
-            }
-            catch (Exception ex) when (ex is ArgumentException || ex is InvalidOperationException)
-            {
-                return IntPtr.Zero;
-            }
-        }
+        private static string GetProcessName(int processId) => FromProcess(processId, process => process.ProcessName, null);
 
-        private static string GetProcessName(int processId)
+        /// <summary>What the running process tells; gone is the fallback when it has ended.</summary>
+        private static T FromProcess<T>(int processId, Func<Process, T> read, T gone)
         {
             try
             {
                 using var process = Process.GetProcessById(processId);
-                return process.ProcessName;
+                return read(process);
             }
             catch (Exception ex) when (ex is ArgumentException || ex is InvalidOperationException)
             {
-                return null;
+                return gone;
             }
         }
 
