@@ -44,6 +44,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             var client = PublicClientApplicationBuilder
                 .Create(ExchangeCalendarConstants.ExchangeCalendarClientId)
                 .WithTenantId(ExchangeCalendarConstants.Organizations)
+                .WithDefaultRedirectUri()
                 .Build();
 
             // Only the after-access hook is set here, so interactive sign-in starts from an empty

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using Finkit.ManicTime.Client.Main.Views;
@@ -221,13 +222,48 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
                        UpdateInterval = "30";
 
                    if (IsAuthSuccess)
-                       return true;
+                       return CommitChangesSafe();
 
                    // Moving on is refused until a connection test has succeeded, and the status
                    // area is shown to explain why.
                    ConnectionStatusVisible = true;
                    return false;
                }))));
+        }
+
+        private bool CommitChangesSafe()
+        {
+            try
+            {
+                for (int i = 0; i < GetNumberOfCalendarsToBeCreated(); i++)
+                {
+                    // An edited timeline is changed in place; a new one comes from the factory.
+                    var timeline = (ExchangeCalendarTimeline)(State.EditedTimeline ?? _timelineFactory.AddNew(
+                        ExchangeCalendarLoaderPluginConstants.TimelineTypeName, ExchangeCalendarLoaderPluginConstants.TimelineTypeName));
+                    timeline.Title = Title;
+                    timeline.UpdateInterval = TimeSpan.FromMinutes(int.Parse(UpdateInterval));
+
+                    // Stored under the names SetGlobalCredentialsFromTimelineOptions reads back.
+                    timeline.AccessToken = _credentials.AccessToken;
+                    timeline.ValidUntilUtc = _credentials.ValidUntilUtc.ToString();
+                    timeline.SerializedTokenCache = _credentials.SerializedTokenCache.Select(b => (int)b).ToArray();
+                    timeline.SerializedTokenCacheFormat = _credentials.TokenCacheFormat;
+                    timeline.AccountId = _credentials.Email;
+
+                    if (State.EditedTimeline == null)
+                        State.TimelinesToAdd.Add(timeline);
+                    else
+                        State.TimelinesToUpdate.Add(timeline);
+                }
+
+                return true;
+            }
+            catch (Exception e)
+            {
+                Error = e;
+                ConnectionStatusVisible = true;
+                return false;
+            }
         }
 
         private int GetNumberOfCalendarsToBeCreated()
