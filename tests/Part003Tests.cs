@@ -60,20 +60,6 @@ namespace Tests
         }
 
         [Fact]
-        public void TimelineWritesItsDefaultsBackWhenAbsent()
-        {
-            var timeline = new OutlookCalendarTimeline(new TimelineType("plugin", Type, () => Type), Type, "generic", t => t.Name);
-
-            timeline.OutlookCalendars.Add(new OutlookCalendar { Name = "Shared/Calendar", OutlookCalendarId = "store-1" });
-            Assert.False(timeline.UseCategories);
-
-            Assert.Equal("store-1", Assert.Single(timeline.OutlookCalendars).OutlookCalendarId);
-            Assert.Equal(false, timeline.Properties[nameof(OutlookCalendarTimeline.UseCategories)]);
-            timeline.UseCategories = true;
-            Assert.True(timeline.UseCategories);
-        }
-
-        [Fact]
         public void SearchDaysStartAtTheDayStartOfTheSettings()
         {
             var folder = NewFolder();

@@ -1,7 +1,6 @@
 // Stand-in for the host client: the global application settings, read from settings.json in
 // the settings folder (a JSON object of name and value). Plain, not the real host.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using Newtonsoft.Json.Linq;
 
@@ -27,8 +26,6 @@ namespace Finkit.ManicTime.Shared.AppSettings
     /// <summary>The settings; a snapshot is the settings themselves, since nothing changes them here.</summary>
     public partial class GlobalAppSettings : IGlobalAppSettingsSnapshot
     {
-        private readonly List<Action<IGlobalAppSettingsSnapshot>> subscribers = new List<Action<IGlobalAppSettingsSnapshot>>();
-
         public GlobalAppSettings(string settingsFolder)
         {
             SettingsFolder = settingsFolder;
@@ -38,7 +35,7 @@ namespace Finkit.ManicTime.Shared.AppSettings
 
         public string SettingsFolder { get; }
 
-        public JObject Values { get; }
+        private JObject Values { get; }
 
         public T Get<T>(string name) => Values.TryGetValue(name, out var token) ? token.ToObject<T>() : default;
 
@@ -52,24 +49,17 @@ namespace Finkit.ManicTime.Shared.AppSettings
 
         public Lazy<IGlobalAppSettingsSnapshot> GetSettings(string profile, bool includeDefaults) => new Lazy<IGlobalAppSettingsSnapshot>(this);
 
-        /// <summary>Calls back on later changes, until the returned subscription is disposed.</summary>
-        public IDisposable SafeSubscribe(Action<IGlobalAppSettingsSnapshot> onChanged)
-        {
-            lock (subscribers)
-                subscribers.Add(onChanged);
-            return new Subscription(() => { lock (subscribers) subscribers.Remove(onChanged); });
-        }
+        /// <summary>
+        /// Hands back a subscription that does nothing: nothing changes the settings here, so no
+        /// subscriber is kept or called back.
+        /// </summary>
+        public IDisposable SafeSubscribe(Action<IGlobalAppSettingsSnapshot> onChanged) => new Subscription();
 
         private sealed class Subscription : IDisposable
         {
-            private readonly Action dispose;
-
-            public Subscription(Action dispose)
+            public void Dispose()
             {
-                this.dispose = dispose;
             }
-
-            public void Dispose() => dispose();
         }
     }
 }

@@ -11,18 +11,15 @@ namespace JumpList.Automatic
     /// <summary>One application's jump list: the paths of its recent files, most recent first.</summary>
     public class AutomaticDestination
     {
-        private AutomaticDestination(string sourceFile, IReadOnlyList<string> paths)
+        private AutomaticDestination(IReadOnlyList<string> paths)
         {
-            SourceFile = sourceFile;
             Paths = paths;
         }
-
-        public string SourceFile { get; }
 
         public IReadOnlyList<string> Paths { get; }
 
         public static AutomaticDestination Load(string path) =>
-            new AutomaticDestination(path, File.ReadAllLines(path)
+            new AutomaticDestination(File.ReadAllLines(path)
                 .Select(line => line.Trim())
                 .Where(line => line.Length > 0)
                 .ToArray());

@@ -18,14 +18,9 @@ namespace Finkit.ManicTime.Plugins.Timelines
 {
     public partial class TimelineType
     {
-        private readonly Func<string> getDisplayName;
-
         public TimelineType(string pluginName, string typeName, Func<string> getDisplayName, bool canBeAssigned = false)
         {
-            PluginName = pluginName;
             TypeName = typeName;
-            this.getDisplayName = getDisplayName;
-            CanBeAssigned = canBeAssigned;
         }
 
         public TimelineType(PluginContext pluginContext, string typeName, Func<string> getDisplayName)
@@ -33,37 +28,26 @@ namespace Finkit.ManicTime.Plugins.Timelines
         {
         }
 
-        public string PluginName { get; }
         public string TypeName { get; }
-        public bool CanBeAssigned { get; }
         public bool HasReports { get; set; }
-        public string DisplayName => getDisplayName?.Invoke();
     }
 
     /// <summary>A timeline; its settings live in Properties under string keys.</summary>
     public partial class Timeline
     {
-        private readonly Func<Timeline, string> getDefaultDisplayName;
-
         public Timeline(TimelineType timelineType, string typeName, string genericTypeName, Func<Timeline, string> getDefaultDisplayName)
         {
-            TimelineType = timelineType;
             TypeName = typeName;
-            GenericTypeName = genericTypeName;
-            this.getDefaultDisplayName = getDefaultDisplayName;
         }
 
         public Dictionary<string, object> Properties { get; } = new Dictionary<string, object>();
-        public TimelineType TimelineType { get; }
         public string Key { get; set; } = Guid.NewGuid().ToString();
         public string TypeName { get; set; }
-        public string GenericTypeName { get; }
         public string Name { get; set; }
         public string Title { get => Name; set => Name = value; }
         public string Description { get; set; }
         public TimeSpan UpdateInterval { get; set; }
         public long Version { get; set; }
-        public string DisplayName => Name ?? getDefaultDisplayName?.Invoke(this);
 
         public T GetPropertyValueOrDefault<T>(string key) =>
             Properties.TryGetValue(key, out var value) && value is T typed ? typed : default;
@@ -86,11 +70,8 @@ namespace Finkit.ManicTime.Plugins.Timelines
         private readonly Dictionary<string, Func<object>> entityFactories = new Dictionary<string, Func<object>>();
         private readonly Dictionary<string, IDayViewLoader> loaders = new Dictionary<string, IDayViewLoader>();
 
-        public List<TimelineType> TimelineTypes { get; } = new List<TimelineType>();
-
         public void RegisterTimelineType(TimelineType timelineType, bool visible)
         {
-            TimelineTypes.Add(timelineType);
             RegistrationLog.Add($"timeline type {timelineType.TypeName}");
         }
 
@@ -181,9 +162,7 @@ namespace Finkit.ManicTime.Plugins.Icons
 {
     public class Icon
     {
-        public double Hue { get; private set; }
-
-        public static Icon MakeColored(double hue) => new Icon { Hue = hue };
+        public static Icon MakeColored(double hue) => new Icon();
     }
 }
 
@@ -214,7 +193,6 @@ namespace Finkit.ManicTime.Plugins.Activities
         public string TagKeywords { get; set; }
         public string[] Tags { get; set; }
         public Group Group { get; set; }
-        public Folder Folder { get; set; }
         public bool FillGapOnly { get; set; }
         public bool IsAllDay { get; set; }
         public string ExternalKeyOrName { get; set; }
@@ -234,7 +212,7 @@ namespace Finkit.ManicTime.Plugins.Activities
         }
     }
 
-    /// <summary>An activity whose name comes from its group unless a name selector is given.</summary>
+    /// <summary>A plain activity; the name selector it is given is not kept.</summary>
     public class SingleGroupActivity : Activity
     {
         public SingleGroupActivity(Func<Activity, string> getName)
@@ -250,13 +228,9 @@ namespace Finkit.ManicTime.Client.Views.DayView
         public DayViewLoadResult(Activity[] activities, Folder[] folders, object timestamp)
         {
             Activities = activities;
-            Folders = folders;
-            Timestamp = timestamp;
         }
 
         public Activity[] Activities { get; }
-        public Folder[] Folders { get; }
-        public object Timestamp { get; }
     }
 
     public interface IDayViewLoader
@@ -283,22 +257,15 @@ namespace Finkit.ManicTime.Client.ActivityTimelines
         public SourceType(string typeName, Func<string> getDisplayName, int order)
         {
             TypeName = typeName;
-            GetDisplayName = getDisplayName;
-            Order = order;
         }
 
         public SourceType(string typeName, Func<string> getDisplayName, bool isHidden)
             : this(typeName, getDisplayName, 0)
         {
-            IsHidden = isHidden;
         }
 
         public string TypeName { get; }
-        public Func<string> GetDisplayName { get; }
-        public int Order { get; }
-        public bool IsHidden { get; }
         public string HelpTopic { get; private set; }
-        public Func<string> GetHelpText { get; private set; }
 
         public SourceType SetNavigateButtonAction(string helpTopic)
         {
@@ -309,14 +276,12 @@ namespace Finkit.ManicTime.Client.ActivityTimelines
         public SourceType SetHelpAddLink(WebLink link)
         {
             HelpTopic = link.Topic;
-            GetHelpText = link.GetText;
             return this;
         }
 
         public SourceType AddHelpLink(string helpTopic, string text)
         {
             HelpTopic = helpTopic;
-            GetHelpText = () => text;
             return this;
         }
     }
@@ -325,11 +290,9 @@ namespace Finkit.ManicTime.Client.ActivityTimelines
     {
         public WebLink(Func<string> getText, string topic)
         {
-            GetText = getText;
             Topic = topic;
         }
 
-        public Func<string> GetText { get; }
         public string Topic { get; }
     }
 
@@ -420,11 +383,6 @@ namespace Finkit.ManicTime.Client.Plugins.ImportDataWizardSteps
     {
         public RunWizardSourceTypeEditor(Func<string> getDescription, Func<string> getName)
         {
-            GetDescription = getDescription;
-            GetName = getName;
         }
-
-        public Func<string> GetDescription { get; }
-        public Func<string> GetName { get; }
     }
 }

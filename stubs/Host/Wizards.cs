@@ -10,26 +10,17 @@ namespace Finkit.ManicTime.Client.Views
 {
     public enum MessageButtons
     {
-        Ok,
         Cancel,
     }
 
+    /// <summary>A command the view binds; the view runs it, so nothing here calls it.</summary>
     public class DelegateCommand
     {
-        private readonly Action execute;
-
         public DelegateCommand(Action execute)
         {
-            this.execute = execute;
         }
 
         public bool IsEnabled { get; set; } = true;
-
-        public void Execute()
-        {
-            if (IsEnabled)
-                execute();
-        }
     }
 
     /// <summary>What the wizard edits: one timeline, or the timelines it adds and updates.</summary>
@@ -59,7 +50,6 @@ namespace Finkit.ManicTime.Client.Views
         public string HelpUrl { get => Help; set => Help = value; }
         public bool IsNextEnabled { get; set; } = true;
         public bool IsBackEnabled { get; set; } = true;
-        public MessageButtons? Result { get; private set; }
         public object View { get; set; }
 
         public virtual bool IsLastPage => false;
@@ -74,13 +64,15 @@ namespace Finkit.ManicTime.Client.Views
 
         public object GetView() => View;
 
-        public void Cancel() => OnCancel();
-
+        /// <summary>The host calls it when the user cancels the wizard.</summary>
         protected virtual void OnCancel()
         {
         }
 
-        protected void Close(MessageButtons result) => Result = result;
+        /// <summary>The host closes the wizard; nothing here does.</summary>
+        protected void Close(MessageButtons result)
+        {
+        }
 
         protected void OnPropertyChanged(string propertyName) =>
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
