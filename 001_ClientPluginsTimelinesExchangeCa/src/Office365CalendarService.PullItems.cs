@@ -121,11 +121,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 		/// <param name="timeline">Instance to update.</param>
 		private void UpdateTimeline(ExchangeCalendarTimeline timeline)
 		{
-			timeline.AccessToken = globCredentials.AccessToken;
-			timeline.ValidUntilUtc = globCredentials.ValidUntilUtc.ToString();
-			// Each cache byte is widened to an int, so the stored array has one element per byte.
-			timeline.SerializedTokenCache = globCredentials.SerializedTokenCache.Select(b => (int)b).ToArray();
-			timeline.AccountId = globCredentials.Email;
+			globCredentials.CopyToTimeline(timeline);
 
 			// Blocks on the update so the saved version is known before returning.
 			Timeline savedTimeline = timelinesMessageClient.UpdateTimelineAsync(timeline, CancellationToken.None).Result;

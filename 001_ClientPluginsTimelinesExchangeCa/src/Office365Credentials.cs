@@ -60,5 +60,17 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             // Email is not set here. It only comes from an authentication result.
             this.TokenCacheFormat = timeline.SerializedTokenCacheFormat;
         }
+
+        /// <summary>
+        /// Copies the token, its expiry and the account onto the timeline; the format is left to the caller.
+        /// </summary>
+        public void CopyToTimeline(ExchangeCalendarTimeline timeline)
+        {
+            timeline.AccessToken = this.AccessToken;
+            timeline.ValidUntilUtc = this.ValidUntilUtc.ToString();
+            // Each cache byte is widened to an int, so the stored array has one element per byte.
+            timeline.SerializedTokenCache = this.SerializedTokenCache.Select(b => (int)b).ToArray();
+            timeline.AccountId = this.Email;
+        }
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using Finkit.ManicTime.Client.Main.Views;
@@ -244,11 +243,8 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
                     timeline.UpdateInterval = TimeSpan.FromMinutes(int.Parse(UpdateInterval));
 
                     // Stored under the names SetGlobalCredentialsFromTimelineOptions reads back.
-                    timeline.AccessToken = _credentials.AccessToken;
-                    timeline.ValidUntilUtc = _credentials.ValidUntilUtc.ToString();
-                    timeline.SerializedTokenCache = _credentials.SerializedTokenCache.Select(b => (int)b).ToArray();
+                    _credentials.CopyToTimeline(timeline);
                     timeline.SerializedTokenCacheFormat = _credentials.TokenCacheFormat;
-                    timeline.AccountId = _credentials.Email;
 
                     if (State.EditedTimeline == null)
                         State.TimelinesToAdd.Add(timeline);
