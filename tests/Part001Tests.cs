@@ -43,22 +43,33 @@ namespace Tests
         }
 
         [Fact]
-        public async Task DayViewAnswersEveryTimelineWithNullWhenNoOneIsSignedInOrADateIsMissing()
+        public async Task DayViewAnswersEveryTimelineWithNullWhenNoOneIsSignedInOrADateIsMissingAndWithTheErrorWhenTheRequestFails()
         {
             var host = LoadPlugin();
             var registry = host.GetInstance<TimelineTypeRegistry>();
             var timelines = new Dictionary<Timeline, object> { { registry.CreateTimeline(Type), null }, { registry.CreateTimeline(Type), null } };
 
-            foreach (var from in new[] { new DateTime(2026, 12, 14), default })
+            async Task<Exception> Load(DateTime from)
             {
                 var done = new TaskCompletionSource<(Dictionary<Timeline, DayViewLoadResult>, Exception)>();
                 registry.GetLoader(Type).BeginLoad(timelines, from, new DateTime(2026, 12, 15), (results, error) => done.SetResult((results, error)));
                 var (results, error) = await done.Task.WaitAsync(TimeSpan.FromSeconds(30));
 
-                Assert.Null(error);
                 Assert.Equal(timelines.Keys.ToArray(), results.Keys.ToArray());
                 Assert.All(results.Values, Assert.Null);
+                return error;
             }
+
+            Assert.Null(await Load(new DateTime(2026, 12, 14)));
+            Assert.Null(await Load(default));
+
+            // Signed in, the request stops at the first hidden value; the callback still comes, with that error.
+            var timeline = (ExchangeCalendarTimeline)timelines.Keys.First();
+            timeline.ValidUntilUtc = "2026-12-14T10:00:00+00:00";
+            timeline.AccessToken = "token";
+            timeline.SerializedTokenCache = new[] { 1 };
+            host.GetInstance<Office365Credentials>().SetGlobalCredentialsFromTimelineOptions(timeline);
+            Assert.IsType<NotSupportedException>((await Load(new DateTime(2026, 12, 14))).GetBaseException());
         }
 
         [Fact]

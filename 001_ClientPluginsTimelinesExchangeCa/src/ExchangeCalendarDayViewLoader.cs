@@ -68,8 +68,8 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                 }
 
                 // new DateTimeOffset(DateTime) uses the local offset for Local or Unspecified
-                // kinds and zero for Utc. An exception here escapes the task and never reaches
-                // onLoadComplete.
+                // kinds and zero for Utc. An exception here reaches onLoadComplete through the
+                // continuation below, with a null result for every timeline.
                 var calendarItems = _office365CalendarService.GetCalendarEvents(_credentials, new DateTimeOffset(fromLocalTime), new DateTimeOffset(toLocalTime), CancellationToken.None).ConfigureAwait(false).GetAwaiter().GetResult();
 
                 Func<Timeline, Group> groupCreator = (timeline) =>
@@ -82,7 +82,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                     return _timelineEntityFactory.Create<Activity>(timeline);
                 };
 
-                var activities = new List<Activity>();
+                var activities = new List<(Timeline Timeline, Activity Activity)>();
 
 
                 foreach (var calendarItem in calendarItems.OrderByDescending(i => i.EventId, StringComparer.Ordinal))
@@ -112,20 +112,22 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                         // Split on ';' turns the single tag into a one-element array. It would
                         // allow several tags if tagName ever held a list.
                         var tags = tagName.Split(';');
-                        return (Activity)activity.Set(calendarItem.Start.ToUnixTimeSeconds(), totalSeconds, group, displayName, tags);
+                        return (timeline, (Activity)activity.Set(calendarItem.Start.ToUnixTimeSeconds(), totalSeconds, group, displayName, tags));
                     })
                     .ToArray();
                     activities.AddRange(activitiesPerTimelineDictionary);
                 }
 
-                // Every timeline receives the same combined array, which holds activities created
-                // for all timelines. With 3 events and 2 timelines, each result has 6 activities.
+                // Each timeline receives only the activities created for it. With 3 events and 2
+                // timelines, each result has 3 activities.
                 onLoadComplete(
                     timelinesWithTimestamps.Keys.Select(timeline => timeline)
-                    .ToDictionary(timeline => timeline, _ => new DayViewLoadResult(activities.ToArray(), new Folder[0], null))
+                    .ToDictionary(timeline => timeline, timeline => new DayViewLoadResult(activities.Where(a => a.Timeline == timeline).Select(a => a.Activity).ToArray(), new Folder[0], null))
                     , null);
                 return;
-            });
+            }).ContinueWith(task => onLoadComplete(
+                timelinesWithTimestamps.Keys.ToDictionary(timeline => timeline, _ => null as DayViewLoadResult), task.Exception!.InnerException),
+                TaskContinuationOptions.OnlyOnFaulted);
         }
 
     }

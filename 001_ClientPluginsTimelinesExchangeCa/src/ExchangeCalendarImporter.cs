@@ -120,8 +120,8 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                 newActivity.Group = group;
 
                 newActivity.Title = calItem.Title
-                                    + (!string.IsNullOrEmpty(calItem.EmailAddress) ? "/n by: " + calItem.EmailAddress + "/n" : "")
-                                    + (calItem.Address != null && calItem.Address.Length > 0 ? "/n location: " + string.Join<object>(", ", calItem.Address) : "");
+                                    + (!string.IsNullOrEmpty(calItem.EmailAddress) ? "\n by: " + calItem.EmailAddress + "\n" : "")
+                                    + (calItem.Address != null && calItem.Address.Length > 0 ? "\n location: " + string.Join<object>(", ", calItem.Address) : "");
 
                 newActivity.TagKeywords = calItem.Title;
                 newActivity.Notes = calItem.EmailAddress;

@@ -34,7 +34,18 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.LegacyApi
             // Without this flag, the MaxEntriesReturned value is left out of the request.
             calendarItems.MaxEntriesReturnedSpecified = true;
 
-            return client.GetCalendarItems(calendarItems);
+            try
+            {
+                var items = client.GetCalendarItems(calendarItems);
+                client.Close();
+                return items;
+            }
+            catch
+            {
+                // A faulted channel cannot be closed, only aborted.
+                client.Abort();
+                throw;
+            }
         }
     }
 }
