@@ -28,6 +28,7 @@ namespace Tests
   ""calendars"": [
     { ""id"": ""work"", ""summary"": ""Work"", ""colorId"": ""1"", ""backgroundColor"": ""#ac725e"", ""events"": [
       { ""summary"": ""Standup"", ""start"": { ""dateTime"": ""2026-12-14T09:00:00"" }, ""end"": { ""dateTime"": ""2026-12-14T10:00:00"" } },
+      { ""summary"": ""Dropped"", ""status"": ""cancelled"", ""start"": { ""dateTime"": ""2026-12-14T11:00:00"" }, ""end"": { ""dateTime"": ""2026-12-14T12:00:00"" } },
       { ""summary"": ""Deploy"", ""start"": { ""dateTime"": ""2026-12-13T22:00:00"" }, ""end"": { ""dateTime"": ""2026-12-14T01:30:00"" } },
       { ""summary"": ""Holiday"", ""start"": { ""date"": ""2026-12-14"" }, ""end"": { ""date"": ""2026-12-15"" } },
       { ""summary"": ""Later"", ""start"": { ""dateTime"": ""2026-12-16T10:00:00"" }, ""end"": { ""dateTime"": ""2026-12-16T11:00:00"" } },
@@ -119,6 +120,22 @@ namespace Tests
             var activities = Import(new GlobalAppSettings(folder), Day, Day.AddDays(1));
 
             Assert.Equal(new[] { "Standup", "Review" }, activities.Select(a => a.Details));
+
+            // Search passes UTC bounds; east of UTC, the standup starts (09:00 local) after the
+            // period's end (08:30 UTC) read as a clock, yet inside the shifted period it is kept and clipped to.
+            var zone = Environment.GetEnvironmentVariable("TZ");
+            try
+            {
+                Environment.SetEnvironmentVariable("TZ", "Europe/Berlin");
+                TimeZoneInfo.ClearCachedData();
+                var utcDay = DateTime.SpecifyKind(Day, DateTimeKind.Utc);
+                Assert.Equal(new[] { "14 09:00-14 10:00 Standup Work" }, Import(new GlobalAppSettings(folder), utcDay, utcDay.AddHours(8.5)).Select(Text));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", zone);
+                TimeZoneInfo.ClearCachedData();
+            }
         }
 
         [Fact]
@@ -128,6 +145,18 @@ namespace Tests
 
             Assert.Equal(new[] { "Work", "Home" }, (await service.GetCalendarEvents("me", Day, Day.AddDays(1), null)).Select(g => g.Title));
             Assert.Empty(await service.GetCalendarEvents("me", Day, Day.AddDays(1), new string[0]));
+        }
+
+        [Fact]
+        public void WizardRaisesAChangeNoticeForTheStatusPanelsVisibility()
+        {
+            var page = Host.Value.Build<ClientPlugins.Timelines.GoogleCalendar.Wizard.AddGoogleCalendarTimelineViewModel>();
+            var changed = new List<string>();
+            page.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
+
+            page.ConnectionStatusVisible = true;
+
+            Assert.Contains(nameof(page.ConnectionStatusVisible), changed);
         }
 
         [Fact]

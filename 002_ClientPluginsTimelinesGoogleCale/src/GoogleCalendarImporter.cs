@@ -68,10 +68,10 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                     // The location is appended only when it is non-empty, so an event without one
                     // keeps its bare description.
                     activity.Set(a => a.Comment, calendarEvent.Description + (!String.IsNullOrEmpty(calendarEvent.Location) ? " Location: " + calendarEvent.Location : ""));
-                    // Times are clipped to the unshifted period: an event from 8:00 to 10:00 in a
-                    // 9:00–17:00 period becomes 9:00–10:00.
-                    activity.Set(a => a.StartTime, from > calendarEvent.StartTime ? from : calendarEvent.StartTime);
-                    activity.Set(a => a.EndTime, to < calendarEvent.EndTime ? to : calendarEvent.EndTime);
+                    // Times are clipped to the same shifted period: with no offset, an event from
+                    // 8:00 to 10:00 in a 9:00–17:00 period becomes 9:00–10:00.
+                    activity.Set(a => a.StartTime, from + timezoneOffset > calendarEvent.StartTime ? from + timezoneOffset : calendarEvent.StartTime);
+                    activity.Set(a => a.EndTime, to + timezoneOffset < calendarEvent.EndTime ? to + timezoneOffset : calendarEvent.EndTime);
 
                     yield return activity;
                 }

@@ -105,9 +105,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar {
 			var request = service.Events.List( calendarId );
 			request.TimeMin = from;
 			request.TimeMax = to;
-			// Deleted events are requested too, so callers receive cancelled entries alongside
-			// live ones.
-			request.ShowDeleted = true;
+			// Deleted events are left out, so callers receive live entries only.
+			request.ShowDeleted = false;
 
 			return await request.ExecuteAsync();
 		}

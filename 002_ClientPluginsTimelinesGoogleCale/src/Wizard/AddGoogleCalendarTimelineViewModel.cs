@@ -57,6 +57,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
                 connectionStatusVisible = value;
                 // The status panel binds to ConnectionSuccessful and Error. Raising both here
                 // makes it re-read them each time it is shown or hidden.
+                OnPropertyChanged(nameof(ConnectionStatusVisible));
                 OnPropertyChanged(nameof(ConnectionSuccessful));
                 OnPropertyChanged(nameof(Error));
             }
@@ -123,7 +124,14 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
             if (!isNew)
             {
                 Title = string.IsNullOrEmpty(State.TimelineToEdit.Name) ? Localizer.Value("@GoogleCalendarTimeline") : State.TimelineToEdit.Name;
-                await LoadCalendars();
+                try
+                {
+                    await LoadCalendars();
+                }
+                catch (Exception ex)
+                {
+                    Error = ex;
+                }
             }
 
             AuthorizeCommand.IsEnabled = isNew;
@@ -137,6 +145,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
                 // left or saved halfway.
                 IsNextEnabled = false;
                 IsBackEnabled = false;
+                // A new attempt starts without the last one's error.
+                Error = null;
                 // OnCancel uses this source to stop a pending sign-in. It is set only while
                 // authorization is in progress.
                 _cts = new CancellationTokenSource();
@@ -244,7 +254,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
             // The refresh interval is always one minute, whether the timeline is new or edited.
             calTimeline.UpdateInterval = TimeSpan.FromSeconds(60);
 
-            var acceptedCalendars = CalendarList.Where(c => c.IsSelected).ToArray();
+            // With no calendar list loaded, no calendar counts as ticked.
+            var acceptedCalendars = (CalendarList ?? new GoogleCalendarListItem[0]).Where(c => c.IsSelected).ToArray();
 
             // With no ticked calendars nothing is saved. The error is shown and the wizard does
             // not advance.
