@@ -44,7 +44,7 @@ namespace Tests
         }
 
         [Fact]
-        public void FileWatcherRaisesChangedForAChangeARenameAwayAndAFolderRenameUntilStopped()
+        public void FileWatcherRaisesChangedForAChangeARenameAwayOrOntoItAndAFolderRenameUntilStopped()
         {
             var directory = Path.Combine(NewFolder(), "rules");
             Directory.CreateDirectory(directory);
@@ -65,7 +65,8 @@ namespace Tests
 
             Assert.True(RaisesChanged(() => File.AppendAllText(path, "b")));
             Assert.True(RaisesChanged(() => File.Move(path, path + ".old")));
-            File.Move(path + ".old", path);
+            File.WriteAllText(path + ".tmp", "saved");
+            Assert.True(RaisesChanged(() => File.Move(path + ".tmp", path)));
             Assert.True(RaisesChanged(() => Directory.Move(directory, directory + "2")));
             Directory.Move(directory + "2", directory);
             watcher.Stop();

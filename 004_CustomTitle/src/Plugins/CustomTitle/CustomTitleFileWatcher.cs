@@ -119,8 +119,9 @@ public class CustomTitleFileWatcher
             RaiseChanged();
             return;
         }
-        // Fires only when the file is renamed away, not when another file takes its name.
-        if (string.Compare(e.OldFullPath, path, StringComparison.OrdinalIgnoreCase) == 0)
+        // Fires when the file is renamed away, and when another file takes its name.
+        if (string.Compare(e.OldFullPath, path, StringComparison.OrdinalIgnoreCase) == 0
+            || string.Compare(e.FullPath, path, StringComparison.OrdinalIgnoreCase) == 0)
         {
             RaiseChanged();
         }
