@@ -48,6 +48,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                 // DefaultTimezoneOffset is treated as minutes, so a setting of 120 yields a
                 // two-hour offset.
                 var timezoneOffset = TimeSpan.FromHours(globalAppSettings.DefaultTimezoneOffset / 60.0);
+                var shiftedFrom = from + timezoneOffset;
+                var shiftedTo = to + timezoneOffset;
 
                 // One group is created per calendar and shared by all of that calendar's
                 // activities.
@@ -59,7 +61,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 
                 // All-day events are skipped. An event is kept when it overlaps the period shifted
                 // by the offset, so an event that only touches an edge is still kept.
-                foreach (var calendarEvent in calendarGroup.CalendarEvents.Where(e => !e.IsAllDay && e.StartTime <= to + timezoneOffset && e.EndTime >= from + timezoneOffset))
+                foreach (var calendarEvent in calendarGroup.CalendarEvents.Where(e => !e.IsAllDay && e.StartTime <= shiftedTo && e.EndTime >= shiftedFrom))
                 {
                     var activity = createActivity();
 
@@ -70,8 +72,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                     activity.Set(a => a.Comment, calendarEvent.Description + (!String.IsNullOrEmpty(calendarEvent.Location) ? " Location: " + calendarEvent.Location : ""));
                     // Times are clipped to the same shifted period: with no offset, an event from
                     // 8:00 to 10:00 in a 9:00–17:00 period becomes 9:00–10:00.
-                    activity.Set(a => a.StartTime, from + timezoneOffset > calendarEvent.StartTime ? from + timezoneOffset : calendarEvent.StartTime);
-                    activity.Set(a => a.EndTime, to + timezoneOffset < calendarEvent.EndTime ? to + timezoneOffset : calendarEvent.EndTime);
+                    activity.Set(a => a.StartTime, shiftedFrom > calendarEvent.StartTime ? shiftedFrom : calendarEvent.StartTime);
+                    activity.Set(a => a.EndTime, shiftedTo < calendarEvent.EndTime ? shiftedTo : calendarEvent.EndTime);
 
                     yield return activity;
                 }
