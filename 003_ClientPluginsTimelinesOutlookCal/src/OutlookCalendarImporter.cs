@@ -58,8 +58,9 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                 OutlookGroups groups = new OutlookGroups();
                 object mapi = InvokeMember(outlook, "GetNamespace", BindingFlags.InvokeMethod, "MAPI");
 
-                // Category read failures are swallowed, so the import proceeds with an empty
-                // category list and every appointment lands in the folder's default group.
+                // Category read failures are swallowed, whether raised directly or wrapped by
+                // InvokeMember, so the import proceeds with the categories read so far and every
+                // other appointment lands in the folder's default group.
                 try
                 {
                     IEnumerable outlookCategories = (IEnumerable)InvokeMember(mapi, "Categories", BindingFlags.GetProperty);
@@ -74,7 +75,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                     }
                     Marshal.ReleaseComObject(outlookCategories);
                 }
-                catch(COMException)
+                catch(Exception ex) when (ex is COMException || ex.InnerException is COMException)
                 {
                 }
 
@@ -86,15 +87,17 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                 {
                     object olFolder;
 
-                    // A folder with no store reads the current user's default calendar; 9 is
-                    // passed as the folder kind to GetDefaultFolder.
+                    // A folder with no store reads the current user's default calendar, one with a
+                    // store that store's default calendar; 9 is the folder kind for GetDefaultFolder.
                     if(folder.OutlookCalendarId is null)
                     {
                         olFolder = InvokeMember(mapi, "GetDefaultFolder", BindingFlags.InvokeMethod, 9);
                     }
                     else
                     {
-                        olFolder = InvokeMember(session, "GetSharedDefaultFolder", BindingFlags.InvokeMethod, folder.OutlookCalendarId);
+                        object store = InvokeMember(session, "GetStoreFromID", BindingFlags.InvokeMethod, folder.OutlookCalendarId);
+                        olFolder = InvokeMember(store, "GetDefaultFolder", BindingFlags.InvokeMethod, 9);
+                        Marshal.ReleaseComObject(store);
                     }
 
                     object items = InvokeMember(olFolder, "Items", BindingFlags.InvokeMethod, null);
@@ -189,6 +192,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                         Marshal.ReleaseComObject(item);
                         item = InvokeMember(restrictedItems, "GetNext", BindingFlags.InvokeMethod, null);
                     }
+                    Marshal.ReleaseComObject(restrictedItems);
                     Marshal.ReleaseComObject(items);
                     Marshal.ReleaseComObject(olFolder);
                 }

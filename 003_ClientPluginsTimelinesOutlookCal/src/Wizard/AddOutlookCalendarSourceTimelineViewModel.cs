@@ -220,10 +220,20 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
                 }
                 else
                 {
-                    // An existing timeline is changed in place, so a failed test read can still
-                    // leave the new title, interval and calendars on it.
+                    // An existing timeline is changed in place, only after the test read succeeds.
                     timeline = (OutlookCalendarTimeline)this.CurrentWizardState.CurrentTimeline; //edit existing
                 }
+
+                // This is the test read: it loads one day of activities from now, and any
+                // exception here fails the page.
+                OutlookCalendarTimeline.GetActivities(
+                    selectedCalendars,
+                    UseCategories,
+                    () => _timelineEntityFactory.Create<Group>(timeline),
+                    () => _timelineEntityFactory.Create<Activity>(timeline),
+                    new DateTimeOffset(Clock.Now).DateTime,
+                    new DateTimeOffset(Clock.Now).AddDays(1).DateTime,
+                    _globalAppSettings.GetSettings(null, false).Value);
 
                 timeline.Title = !this.Title.IsEmpty() ? Title : L.T(nameof(Strings.OutlookCalendar));
                 // An empty interval means 5 minutes, for example "" gives 5 minutes and "15" gives
@@ -236,17 +246,6 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
                 // Clearing the sync token makes the next refresh start over for the changed
                 // calendar set.
                 timeline.SyncToken = "";
-
-                // This is the test read: it loads one day of activities from now, and any
-                // exception here fails the page.
-                OutlookCalendarTimeline.GetActivities(
-                    selectedCalendars,
-                    UseCategories,
-                    () => _timelineEntityFactory.Create<Group>(timeline),
-                    () => _timelineEntityFactory.Create<Activity>(timeline),
-                    new DateTimeOffset(Clock.Now).DateTime,
-                    new DateTimeOffset(Clock.Now).AddDays(1).DateTime,
-                    _globalAppSettings.GetSettings(null, false).Value);
 
                 if (this.CurrentWizardState.CurrentTimeline == null)
                     this.CurrentWizardState.NewTimelines.Add(timeline);
