@@ -28,12 +28,12 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         private readonly GlobalAppSettings _globalAppSettings;
 
         public ExchangeCalendarDayViewLoader(ITimelineEntityFactory timelineEntityFactory, Office365Credentials credentials,
-            Office365CalendarService office365CalenderService, IPE iIpe, GlobalAppSettings globalAppSettings)
+            Office365CalendarService office365CalendarService, IPE ipe, GlobalAppSettings globalAppSettings)
         {
             _timelineEntityFactory = timelineEntityFactory;
             _credentials = credentials;
-            _office365CalendarService = office365CalenderService;
-            _ipe = iIpe;
+            _office365CalendarService = office365CalendarService;
+            _ipe = ipe;
             _globalAppSettings = globalAppSettings;
         }
 
@@ -53,7 +53,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                     // Every requested timeline still appears as a key, but with a null result, so
                     // the callback can iterate keys without lookups failing.
                     onLoadComplete(
-                        timelinesWithTimestamps.Keys.Select(i => i).ToDictionary(i => i, i => null as DayViewLoadResult),
+                        timelinesWithTimestamps.Keys.ToDictionary(i => i, i => null as DayViewLoadResult),
                         null);
                     return;
                 }
@@ -62,7 +62,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                 if (!this._office365CalendarService.IsUserLoggedIn())
                 {
                     onLoadComplete(
-                        timelinesWithTimestamps.Keys.Select(i => i).ToDictionary(i => i, i => null as DayViewLoadResult),
+                        timelinesWithTimestamps.Keys.ToDictionary(i => i, i => null as DayViewLoadResult),
                         null);
                     return;
                 }
@@ -121,10 +121,9 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                 // Each timeline receives only the activities created for it. With 3 events and 2
                 // timelines, each result has 3 activities.
                 onLoadComplete(
-                    timelinesWithTimestamps.Keys.Select(timeline => timeline)
+                    timelinesWithTimestamps.Keys
                     .ToDictionary(timeline => timeline, timeline => new DayViewLoadResult(activities.Where(a => a.Timeline == timeline).Select(a => a.Activity).ToArray(), new Folder[0], null))
                     , null);
-                return;
             }).ContinueWith(task => onLoadComplete(
                 timelinesWithTimestamps.Keys.ToDictionary(timeline => timeline, _ => null as DayViewLoadResult), task.Exception!.InnerException),
                 TaskContinuationOptions.OnlyOnFaulted);

@@ -19,7 +19,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             Func<Activity> getNewActivity,
             DateTime from,
             DateTime to,
-            Office365CalendarService office365CalenderService,
+            Office365CalendarService office365CalendarService,
             Func<string, string> decryptPassword,
             TimeSpan dayStartShift)
         {
@@ -37,7 +37,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             // neither throws instead of returning an empty list.
             if (timeline.SerializedTokenCache != null)
             {
-                var exchangeCalendarItems = office365CalenderService.GetEvents(from, to, timeline);
+                var exchangeCalendarItems = office365CalendarService.GetEvents(from, to, timeline);
 
                 return GetEvents(getNewActivity, getNewGroup, exchangeCalendarItems, from, to, dayStartShift);
             }

@@ -1,4 +1,3 @@
-using System;
 using Finkit.ManicTime.Client.ActivityTimelines;
 using Finkit.ManicTime.Client.Views;
 using Finkit.ManicTime.Common;
@@ -59,7 +58,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             // Each timeline entity is a single-group activity with no title selector supplied.
             timelineTypeRegistry.RegisterTimelineEntityFactory(
                 ExchangeCalendarLoaderPluginConstants.TimelineTypeName,
-                () => new SingleGroupActivity((Func<Activity, string>)null));
+                () => new SingleGroupActivity(null));
 
             SourceType sourceType = new SourceType(
                 ExchangeCalendarLoaderPluginConstants.TimelineTypeName,

@@ -25,8 +25,6 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         /// </summary>
         private byte[] tokenCache;
 
-        private const string TenantInfoColumnName = "MsalV3";
-
         /// <summary>
         /// Creates new instance of Authentication object.
         /// </summary>

@@ -27,8 +27,8 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
         private readonly ITimelineEntityFactory _timelineEntityFactory;
         private readonly Office365Authentication _authentication;
         private readonly Office365Credentials _credentials;
-        private readonly Office365CalendarService _office365CalenderService;
-        private readonly IPE _iIpe;
+        private readonly Office365CalendarService _office365CalendarService;
+        private readonly IPE _ipe;
         private readonly GlobalAppSettings _globalAppSettings;
 
         private bool _update;
@@ -115,8 +115,8 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
             ITimelineEntityFactory timelineEntityFactory,
             Office365Credentials credentials,
             Office365Authentication authentication,
-            Office365CalendarService office365CalenderService,
-            IPE iIpe,
+            Office365CalendarService office365CalendarService,
+            IPE ipe,
             GlobalAppSettings globalAppSettings
             )
         {
@@ -124,8 +124,8 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
             _timelineEntityFactory = timelineEntityFactory;
             _credentials = credentials;
             _authentication = authentication;
-            _office365CalenderService = office365CalenderService;
-            _iIpe = iIpe;
+            _office365CalendarService = office365CalendarService;
+            _ipe = ipe;
             _globalAppSettings = globalAppSettings;
 
             ViewTitle = Properties.Resources.ResourceManager.GetString("Exchange calendar");
@@ -191,7 +191,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
                 await _authentication.RefreshTokenSilentlyAsync(!_update).ConfigureAwait(false);
                 // Fetches a zero-length range from now to now, so only the call's success counts,
                 // not the items returned.
-                await _office365CalenderService.GetCalendarItems(Clock.Now().DateTime, Clock.Now().DateTime, null);
+                await _office365CalendarService.GetCalendarItems(Clock.Now().DateTime, Clock.Now().DateTime, null);
 
                 // Set only when both sign-in and the fetch succeed; CanMoveToNextPage relies on
                 // this flag.
@@ -212,8 +212,8 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
         {
             // The check runs through the application dispatcher so that reading and resetting the
             // bound properties happens on the UI thread.
-            return Task.Run((Func<bool>)(() =>
-                Application.Current.Dispatcher.Invoke<bool>((Func<bool>)(() =>
+            return Task.Run(() =>
+                Application.Current.Dispatcher.Invoke(() =>
                {
                    // Any empty or non-integer interval, such as "abc" or "1.5", is silently reset
                    // to the default of 30 minutes rather than blocking the wizard.
@@ -227,7 +227,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
                    // area is shown to explain why.
                    ConnectionStatusVisible = true;
                    return false;
-               }))));
+               }));
         }
 
         private bool CommitChangesSafe()

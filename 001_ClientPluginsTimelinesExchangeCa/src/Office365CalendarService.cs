@@ -14,19 +14,19 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 	public class Office365CalendarService
 	{
 		private readonly Office365Authentication authentication;
-		private readonly Office365Credentials globCredentials;
+		private readonly Office365Credentials globalCredentials;
 		private readonly TimelinesMessageClient timelinesMessageClient;
 
 		/// <summary>
 		/// Initializes new instance of <see cref="Office365CalendarService"/>.
 		/// </summary>
-		/// <param name="globCredentials">Global credentials.</param>
+		/// <param name="globalCredentials">Global credentials.</param>
 		/// <param name="authentication">Authentication cache.</param>
 		/// <param name="timelinesMessageClient">Messages client.</param>
-		public Office365CalendarService(Office365Credentials globCredentials, Office365Authentication authentication,
+		public Office365CalendarService(Office365Credentials globalCredentials, Office365Authentication authentication,
 			TimelinesMessageClient timelinesMessageClient)
 		{
-			this.globCredentials = globCredentials;
+			this.globalCredentials = globalCredentials;
 			this.authentication = authentication;
 			this.timelinesMessageClient = timelinesMessageClient;
 		}
@@ -35,7 +35,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 		/// Someone is signed in once the credentials hold an access token, expired or not: a request
 		/// renews it first.
 		/// </summary>
-		public bool IsUserLoggedIn() => !string.IsNullOrEmpty(globCredentials.AccessToken);
+		public bool IsUserLoggedIn() => !string.IsNullOrEmpty(globalCredentials.AccessToken);
 
 		/// <summary>
 		/// The events between two instants. The credentials are the shared ones this service signs in with.
@@ -58,7 +58,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 			// request new token if expired first
 			await RefreshAccessToken(timeline).ConfigureAwait(false);
 
-			var authorization = new AuthenticationHeaderValue(StringTable.GetString(21268), globCredentials.AccessToken);
+			var authorization = new AuthenticationHeaderValue(StringTable.GetString(21268), globalCredentials.AccessToken);
 			string content;
 
 			using (var httpClient = new HttpClient())
@@ -98,11 +98,11 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 
 			// Renews when the token has already expired or will expire within the margin, so a
 			// token cannot lapse between this check and the request below.
-			if (globCredentials.ValidUntilUtc < DateTime.UtcNow.Add(margin))
+			if (globalCredentials.ValidUntilUtc < DateTime.UtcNow.Add(margin))
 			{
 				// Without a token cache there is nothing to renew silently, so a full token
 				// request is made instead.
-				if (globCredentials.SerializedTokenCache == null)
+				if (globalCredentials.SerializedTokenCache == null)
 					await authentication.AuthenticateAsync().ConfigureAwait(false);
 				else
 					await authentication.RefreshTokenSilentlyAsync(false).ConfigureAwait(false);
@@ -121,7 +121,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 		/// <param name="timeline">Instance to update.</param>
 		private void UpdateTimeline(ExchangeCalendarTimeline timeline)
 		{
-			globCredentials.CopyToTimeline(timeline);
+			globalCredentials.CopyToTimeline(timeline);
 
 			// Blocks on the update so the saved version is known before returning.
 			Timeline savedTimeline = timelinesMessageClient.UpdateTimelineAsync(timeline, CancellationToken.None).Result;
