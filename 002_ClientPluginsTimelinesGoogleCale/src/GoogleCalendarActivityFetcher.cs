@@ -5,7 +5,6 @@ using Finkit.ManicTime.Plugins;
 using Finkit.ManicTime.Plugins.Timelines;
 using Finkit.ManicTime.Shared.AppSettings;
 using System.Collections.Generic;
-using ClientPlugins.Timelines.GoogleCalendar;
 using Finkit.ManicTime.Plugins.Activities;
 using System.Linq;
 using Finkit.ManicTime.Plugins.Groups;
@@ -40,7 +39,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             // Dates are day counts from 1970-01-01 and are walked from endDate down to startDate
             // inclusive, so the newest day comes first; if startDate is greater than endDate,
             // nothing is yielded.
-            for (int date = endDate; date >= startDate; date--)      
+            for (int date = endDate; date >= startDate; date--)
             {
                 var googleCalendarTimeline = (GoogleCalendarTimeline)timeline;
                 var activities = _googleCalendarImporter.GetEvents(googleCalendarTimeline.UserId,
@@ -50,14 +49,11 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                     date.ToDateTimeOffsetDateFrom19700101UtcDate().Add(offset),
                     (date + 1).ToDateTimeOffsetDateFrom19700101UtcDate().Add(offset)
                 );
-                     
+
                 // Within a day, activities are yielded newest start first, matching the day order.
-                foreach (var item in activities.OrderByDescending(a => a.StartTime)) 
-                    
+                foreach (var item in activities.OrderByDescending(a => a.StartTime))
                     yield return item;
-               
+            }
         }
     }
-  }
-
 }
