@@ -24,11 +24,7 @@ public class OutlookCalendarTimeline : Timeline
     {
         // When nothing is stored yet, a new empty list is stored and returned, so callers can add
         // to it and the change is kept in the timeline's properties.
-        get => GetPropertyValueOrDefault<List<OutlookCalendar>>
-                   ( nameof
-                         (
-                           OutlookCalendars
-                         ) ) ?? ( OutlookCalendars = new() );
+        get => GetPropertyValueOrDefault<List<OutlookCalendar>>( nameof( OutlookCalendars ) ) ?? ( OutlookCalendars = new() );
 
         set => SetPropertyValue( nameof( OutlookCalendars ), value );
     }
@@ -45,10 +41,9 @@ public class OutlookCalendarTimeline : Timeline
         set => SetPropertyValue( nameof( UseCategories ), value );
     }
 
-    public
-    OutlookCalendarTimeline( TimelineType timelineType, string typeName, string genericTypeName,
-                             Func<Timeline, string> getDefaultDisplayName ) : base( timelineType, typeName,
-        genericTypeName, getDefaultDisplayName ) {}
+    public OutlookCalendarTimeline( TimelineType timelineType, string typeName, string genericTypeName,
+                                    Func<Timeline, string> getDefaultDisplayName )
+        : base( timelineType, typeName, genericTypeName, getDefaultDisplayName ) {}
 
     /// <summary>
     /// The day-start shift: the settings' default duration threshold ("h:m"), one hour when unset.

@@ -225,14 +225,14 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                 object session = InvokeMember(outlook, StringTable.GetString(27414), BindingFlags.GetProperty);
                 object rootFolders = InvokeMember(session, StringTable.GetString(27422), BindingFlags.GetProperty);
 
-                List<OutlookCalendarFolder> calendarNames = new List<OutlookCalendarFolder>();
+                List<OutlookCalendarFolder> calendarFolders = new List<OutlookCalendarFolder>();
 
-                AddFolders(calendarNames, "", rootFolders, 0);
+                AddFolders(calendarFolders, "", rootFolders, 0);
 
                 Marshal.ReleaseComObject(session);
                 Marshal.ReleaseComObject(rootFolders);
 
-                return calendarNames;
+                return calendarFolders;
             }
             finally
             {
@@ -256,10 +256,10 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                 try
                 {
                     // A DefaultItemType of 1 marks a calendar folder here.
-                    object defCalendarCount = InvokeMember(subf, "DefaultItemType", BindingFlags.GetProperty);
+                    object defaultItemType = InvokeMember(subf, "DefaultItemType", BindingFlags.GetProperty);
                     object name = InvokeMember(subf, "Name", BindingFlags.GetProperty);
 
-                    if ((int)defCalendarCount == 1)
+                    if ((int)defaultItemType == 1)
                     {
                         object storeEntryId = InvokeMember(subf, "StoreID", BindingFlags.GetProperty);
 
@@ -268,7 +268,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
 
                     object subFolders = InvokeMember(subf, "Folders", BindingFlags.GetProperty);
 
-                    if ((int)defCalendarCount == 1 || depth <= 1)
+                    if ((int)defaultItemType == 1 || depth <= 1)
                     {
                         AddFolders(folders, (String.IsNullOrWhiteSpace(storeName)) ? name.ToString() : storeName + "/" + name, subFolders, depth + 1);
                     }

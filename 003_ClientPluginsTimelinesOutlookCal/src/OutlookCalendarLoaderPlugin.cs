@@ -1,4 +1,3 @@
-using System;
 using ClientPlugins.Timelines.OutlookCalendar.Wizard;
 using Finkit.ManicTime.Client.ActivityTimelines;
 using Finkit.ManicTime.Client.Plugins.ApplicationEvents;
@@ -35,11 +34,10 @@ namespace ClientPlugins.Timelines.OutlookCalendar
             ISourceTypeRegistry sourceTypeRegistry, IObjectBuilder objectBuilder, PluginContext pluginContext)
         {
             this.translator = translator;
-            TimelineType outlookCalendarTimelineType = new TimelineType(pluginContext, TimelineTypeName, () => this.translator.GetString("ManicTime.Plugin.OutlookCalendar.Name"));
+            TimelineType outlookCalendarTimelineType = new TimelineType(pluginContext, TimelineTypeName, () => this.translator.GetString(NameResourceKey));
             // The timeline type must be registered before the factories and source type keyed by
             // its name.
             timelineTypeRegistry.RegisterTimelineType(outlookCalendarTimelineType, true);
-
 
             OutlookCalendarDayViewLoader outlookCalendarLoader = objectBuilder.Build<OutlookCalendarDayViewLoader>();
 
@@ -50,7 +48,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                 (t) => t.Name));
 
             // Entities are single-group activities with no custom naming delegate.
-            timelineTypeRegistry.RegisterTimelineEntityFactory<SingleGroupActivity>(TimelineTypeName, () => new SingleGroupActivity((Func<Activity, string>)null));
+            timelineTypeRegistry.RegisterTimelineEntityFactory<SingleGroupActivity>(TimelineTypeName, () => new SingleGroupActivity(null));
 
             sourceTypeRegistry.RegisterSourceType(
                 new SourceType(TimelineTypeName, () => this.translator.GetString("Client.SourceType.Add.Connection.Calendar"), 4)
@@ -64,7 +62,6 @@ namespace ClientPlugins.Timelines.OutlookCalendar
 #pragma warning disable CS0612
             sourceTypeRegistry.RegisterWizardStepFactory(TimelineTypeName, outlookCalendarLoader);
 #pragma warning restore CS0612
-
         }
     }
 }

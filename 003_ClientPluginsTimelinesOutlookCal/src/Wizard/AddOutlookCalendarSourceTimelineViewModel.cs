@@ -147,7 +147,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
             this.OutlookCalendars = outlookCalendars;
 
             // A lone installed calendar is preselected so the user can finish without ticking it.
-            if (this.OutlookCalendars.Count() == 1)
+            if (this.OutlookCalendars.Count == 1)
                 this.OutlookCalendars[0].IsChecked = true;
 
             // When editing, earlier choices replace the defaults set in the constructor.
@@ -180,7 +180,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
         }
 
         #region Private / Helper Methods
-        private int CompareCalendars(string id)
+        private int GetPlacement(string id)
         {
             var currentTimeline = (OutlookCalendarTimeline)this.CurrentWizardState.CurrentTimeline;
             // SingleOrDefault throws if the timeline holds the same Id twice; the exception is
@@ -205,7 +205,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
                     .ToList();
 
                 // An empty selection fails the page without creating a timeline.
-                if (selectedCalendars.Count() == 0)
+                if (selectedCalendars.Count == 0)
                 {
                     return false;
                 }
@@ -215,13 +215,13 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
                 {
                     // A new timeline is created before the test read, so if GetActivities throws
                     // it is not added to NewTimelines.
-                    timeline = (OutlookCalendarTimeline)_timelineFactory.AddNew(OutlookCalendarLoaderPlugin.TimelineTypeName, OutlookCalendarLoaderPlugin.TimelineTypeName); //add new
+                    timeline = (OutlookCalendarTimeline)_timelineFactory.AddNew(OutlookCalendarLoaderPlugin.TimelineTypeName, OutlookCalendarLoaderPlugin.TimelineTypeName);
                     timeline.TypeName = OutlookCalendarLoaderPlugin.TimelineTypeName;
                 }
                 else
                 {
                     // An existing timeline is changed in place, only after the test read succeeds.
-                    timeline = (OutlookCalendarTimeline)this.CurrentWizardState.CurrentTimeline; //edit existing
+                    timeline = (OutlookCalendarTimeline)this.CurrentWizardState.CurrentTimeline;
                 }
 
                 // This is the test read: it loads one day of activities from now, and any
@@ -292,10 +292,9 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
 
         private bool TestConnectionInternal()
         {
-            int updateInterval;
             // Blank or non-numeric input is replaced with the default before committing, so
             // int.Parse in CommitChangesSafe does not throw on it.
-            if (this.UpdateInterval.IsEmpty() || !int.TryParse(this.UpdateInterval, out updateInterval))
+            if (this.UpdateInterval.IsEmpty() || !int.TryParse(this.UpdateInterval, out _))
                 this.UpdateInterval = TimelineFactory.DefaultUpdateInterval.ToLocalizedString();
 
             if (CommitChangesSafe())
@@ -314,7 +313,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
             {
                 Name = selection.OutlookCalendarFolder.Name,
                 OutlookCalendarId = selection.OutlookCalendarFolder.Id,
-                Placement = CompareCalendars(selection.OutlookCalendarFolder.Id),
+                Placement = GetPlacement(selection.OutlookCalendarFolder.Id),
             };
         }
         #endregion
