@@ -17,7 +17,7 @@ internal class EmbeddedResource
 
   public static Array DeserializeArray(byte[] data)
   {
-    using (Stream stream = StreamDecompressor.wz((Stream) new MemoryStream(data)))
+    using (Stream stream = StreamDecompressor.wz(new MemoryStream(data)))
       return EmbeddedResource.ResourceStore.ReadObject(stream);
   }
 
@@ -26,7 +26,7 @@ internal class EmbeddedResource
     char[] chars = "\u0014%8 ".ToCharArray();
     int index = chars.Length;
     while (--index >= 0)
-      chars[index] = (char) ((uint) chars[index] ^ 113U);
+      chars[index] = (char) (chars[index] ^ 113);
     return new string(chars);
   }
 
@@ -100,14 +100,14 @@ internal class EmbeddedResource
       string typeName = reader.ReadString();
       byte kind = reader.ReadByte();
       // Kinds 1 and 2 bypass the type name and read bytes or chars directly.
-      if (kind == (byte) 1)
+      if (kind == 1)
       {
         byte[] bytes = new byte[count];
         reader.Read(bytes, 0, count);
-        return (Array) bytes;
+        return bytes;
       }
-      if (kind == (byte) 2)
-        return (Array) reader.ReadChars(count);
+      if (kind == 2)
+        return reader.ReadChars(count);
       // Throws if the type name cannot be resolved.
       Array array = Array.CreateInstance(Type.GetType(typeName, true), count);
       EmbeddedResource.ResourceStore.FillArray(kind, array, count, reader);
@@ -122,37 +122,37 @@ internal class EmbeddedResource
         switch (kind)
         {
           case 3:
-            value = (object) reader.ReadBoolean();
+            value = reader.ReadBoolean();
             break;
           case 4:
-            value = (object) reader.ReadDouble();
+            value = reader.ReadDouble();
             break;
           case 5:
-            value = (object) reader.ReadInt16();
+            value = reader.ReadInt16();
             break;
           case 6:
-            value = (object) reader.ReadInt32();
+            value = reader.ReadInt32();
             break;
           case 7:
-            value = (object) reader.ReadInt64();
+            value = reader.ReadInt64();
             break;
           case 8:
-            value = (object) reader.ReadSByte();
+            value = reader.ReadSByte();
             break;
           case 9:
-            value = (object) reader.ReadSingle();
+            value = reader.ReadSingle();
             break;
           case 10:
-            value = (object) reader.ReadUInt16();
+            value = reader.ReadUInt16();
             break;
           case 11:
-            value = (object) reader.ReadUInt32();
+            value = reader.ReadUInt32();
             break;
           case 12:
-            value = (object) reader.ReadUInt64();
+            value = reader.ReadUInt64();
             break;
           case 13:
-            value = (object) reader.ReadDecimal();
+            value = reader.ReadDecimal();
             break;
           // Kinds outside 3 to 13 are rejected here.
           default:

@@ -34,7 +34,7 @@ internal sealed class Pair<T0, T1>
 		}
 		// Reference check only short-cuts the common case; the component comparisons below give
 		// the same answer.
-		if ((object)this == other)
+		if (this == other)
 		{
 			return true;
 		}
@@ -54,8 +54,7 @@ internal sealed class Pair<T0, T1>
 	{
 		// FNV-style mix: start from the offset basis, multiply by 16777619 and add each hash in
 		// turn; overflow wraps on purpose under unchecked.
-		int num = unchecked((-2128831035 * 16777619 + EqualityComparer<T0>.Default.GetHashCode(first)) * 16777619 + EqualityComparer<T1>.Default.GetHashCode(second));
-		return num;
+		return unchecked((-2128831035 * 16777619 + EqualityComparer<T0>.Default.GetHashCode(first)) * 16777619 + EqualityComparer<T1>.Default.GetHashCode(second));
 	}
 
 	[DebuggerHidden]

@@ -45,7 +45,7 @@ internal sealed class Quadruple<T0, T1, T2, T3>
 		{
 			return false;
 		}
-		if ((object)this == other)
+		if (this == other)
 		{
 			return true;
 		}
@@ -74,8 +74,7 @@ internal sealed class Quadruple<T0, T1, T2, T3>
 	{
 		// Same wrapping FNV-style mix as Pair, applied over four parts; the order matters, so
 		// swapping two unequal components usually changes the hash.
-		int num = unchecked((((-2128831035 * 16777619 + EqualityComparer<T0>.Default.GetHashCode(first)) * 16777619 + EqualityComparer<T1>.Default.GetHashCode(second)) * 16777619 + EqualityComparer<T2>.Default.GetHashCode(third)) * 16777619 + EqualityComparer<T3>.Default.GetHashCode(fourth));
-		return num;
+		return unchecked((((-2128831035 * 16777619 + EqualityComparer<T0>.Default.GetHashCode(first)) * 16777619 + EqualityComparer<T1>.Default.GetHashCode(second)) * 16777619 + EqualityComparer<T2>.Default.GetHashCode(third)) * 16777619 + EqualityComparer<T3>.Default.GetHashCode(fourth));
 	}
 
 	[DebuggerHidden]

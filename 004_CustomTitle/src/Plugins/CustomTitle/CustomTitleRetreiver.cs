@@ -13,7 +13,7 @@ namespace Plugins.CustomTitle
     {
         private readonly string m_commonRulesDir;
         private readonly string m_localRulesDir;
-        private readonly JumpListRecentFileRetriever m_JumpListRecentFileRetriver;
+        private readonly JumpListRecentFileRetriever m_jumpListRecentFileRetriever;
         private readonly RecentFileCache m_cache;
 
         // rule files (with FileWatcher)
@@ -61,7 +61,7 @@ namespace Plugins.CustomTitle
         {
             m_commonRulesDir = commonRulesDir;
             m_localRulesDir = localRulesDir;
-            m_JumpListRecentFileRetriver = jumpListRecentFileRetriever;
+            m_jumpListRecentFileRetriever = jumpListRecentFileRetriever;
 
             m_cache = new RecentFileCache();
         }
@@ -143,9 +143,9 @@ namespace Plugins.CustomTitle
                     // A blank matchTitle falls through to the next rule.
                     if (!string.IsNullOrWhiteSpace(matchTitle))
                     {
-                        if (m_JumpListRecentFileRetriver != null)
+                        if (m_jumpListRecentFileRetriever != null)
                         {
-                            var (jumpListTitle, found) = m_JumpListRecentFileRetriver.FindFile(matchTitle, application.ProcessId.GetValueOrDefault());
+                            var (jumpListTitle, found) = m_jumpListRecentFileRetriever.FindFile(matchTitle, application.ProcessId.GetValueOrDefault());
                             documentInfo = new DocumentInfo()
                             {
                                 Url = matchTitle,
@@ -184,11 +184,11 @@ namespace Plugins.CustomTitle
         /// Returns false when the pattern never matched; customTitle is then the input unchanged.
         /// format uses Match.Result syntax such as $1 or ${name}.
         /// </summary>
-        private bool TryCustomizeTitle(string filename, string pattern, string format, out string customTitle)
+        private bool TryCustomizeTitle(string caption, string pattern, string format, out string customTitle)
         {
             int matchCount = 0;
 
-            customTitle = Regex.Replace(filename, pattern, match =>
+            customTitle = Regex.Replace(caption, pattern, match =>
             {
                 matchCount++;
                 return match.Result(format);
