@@ -31,7 +31,7 @@ internal class EmbeddedData
     public static Array DeserializeArray(byte[] data)
     {
         // The decompressed stream is disposed even when reading fails partway.
-        Stream stream = StreamDecompressor.wz(new MemoryStream(data));
+        Stream stream = StreamDecompressor.Decompress(new MemoryStream(data));
         try
         {
             return EmbeddedData.ArrayStore.ReadValue(stream);
@@ -74,7 +74,7 @@ internal class EmbeddedData
         {
             // The whole resource is decompressed and loaded once, on the first access to any
             // accessor. Every later call indexes the cached arrays.
-            Stream stream = StreamDecompressor.wz(Assembly.GetExecutingAssembly().GetManifestResourceStream(EmbeddedData.ArrayStore.nameGetter()));
+            Stream stream = StreamDecompressor.Decompress(Assembly.GetExecutingAssembly().GetManifestResourceStream(EmbeddedData.ArrayStore.nameGetter()));
             this.Load(stream);
         }
 

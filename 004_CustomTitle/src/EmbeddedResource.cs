@@ -17,7 +17,7 @@ internal class EmbeddedResource
 
   public static Array DeserializeArray(byte[] data)
   {
-    using (Stream stream = StreamDecompressor.wz(new MemoryStream(data)))
+    using (Stream stream = StreamDecompressor.Decompress(new MemoryStream(data)))
       return EmbeddedResource.ResourceStore.ReadObject(stream);
   }
 
@@ -47,7 +47,7 @@ internal class EmbeddedResource
     {
       // Runs once, when Instance is first touched; any failure here surfaces as a
       // TypeInitializationException on every later access.
-      Stream stream = StreamDecompressor.wz(Assembly.GetExecutingAssembly().GetManifestResourceStream(EmbeddedResource.ResourceStore.ResourceNameGetter.Invoke()));
+      Stream stream = StreamDecompressor.Decompress(Assembly.GetExecutingAssembly().GetManifestResourceStream(EmbeddedResource.ResourceStore.ResourceNameGetter.Invoke()));
       this.Load(stream);
     }
 

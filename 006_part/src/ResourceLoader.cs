@@ -1,5 +1,5 @@
-using mn=System.Reflection.Assembly;
 using System;
+using System.Reflection;
 
 internal class ResourceLoader
 {
@@ -26,7 +26,7 @@ internal class ResourceLoader
     public static Array DeserializeArray(byte[] data)
     {
         // The decoded stream wraps the caller's bytes and is disposed even when reading fails.
-        System.IO.Stream stream = StreamDecompressor.wz(new System.IO.MemoryStream(data));
+        System.IO.Stream stream = StreamDecompressor.Decompress(new System.IO.MemoryStream(data));
         try
         {
             return ResourceCache.ReadArray(stream);
@@ -75,7 +75,7 @@ internal class ResourceLoader
         {
             // This runs once, on first use of any Get method. An exception here surfaces as
             // TypeInitializationException and makes the whole cache unusable.
-            System.IO.Stream stream = StreamDecompressor.wz(mn.GetExecutingAssembly().GetManifestResourceStream(resourceNameProvider.Invoke()));
+            System.IO.Stream stream = StreamDecompressor.Decompress(Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceNameProvider.Invoke()));
             Load(stream);
         }
 

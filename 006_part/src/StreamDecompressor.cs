@@ -7,7 +7,7 @@ using System.IO;
 /// </summary>
 internal static class StreamDecompressor
 {
-    public static Stream wz(Stream stream)
+    public static Stream Decompress(Stream stream)
     {
         throw new NotSupportedException("Embedded data is hidden in the shipped build and is not decoded here.");
     }

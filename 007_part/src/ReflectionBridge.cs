@@ -76,7 +76,7 @@ internal class ReflectionBridge
     if (mi.IsStatic)
     {
       // The null target works only because the field is static.
-      fi.SetValue((object) null, (object) Delegate.CreateDelegate(fi.FieldType, mi));
+      fi.SetValue(null, Delegate.CreateDelegate(fi.FieldType, mi));
       return;
     }
 
@@ -85,9 +85,9 @@ internal class ReflectionBridge
     Type[] types = new Type[length];
     // A value-type receiver is taken by reference so the call runs on the caller's instance, not a
     // copy. Reference-type receivers are typed as object.
-    types[0] = (!mi.DeclaringType.IsValueType ? 0 : 1) == 0
-      ? typeof(object)
-      : mi.DeclaringType.MakeByRefType();
+    types[0] = mi.DeclaringType.IsValueType
+      ? mi.DeclaringType.MakeByRefType()
+      : typeof(object);
     for (int index = 1; index < length; index++)
     {
       types[index] = parameters[index - 1].ParameterType;
@@ -102,11 +102,10 @@ internal class ReflectionBridge
     // emitted. A target taking two parameters gives a stub with three: Ldarg_0 for the receiver,
     // then 1 and 2.
     iLGenerator.Emit(
-      (!fi.IsAssembly ? 0 : 1) == 0 ? OpCodes.Call : OpCodes.Callvirt,
+      fi.IsAssembly ? OpCodes.Callvirt : OpCodes.Call,
       mi);
     iLGenerator.Emit(OpCodes.Ret);
-    Delegate propertyValue = dynamicMethod.CreateDelegate(type);
-    fi.SetValue((object) null, (object) propertyValue);
+    fi.SetValue(null, dynamicMethod.CreateDelegate(type));
   }
 
   /// <summary>
@@ -129,8 +128,7 @@ internal class ReflectionBridge
     EmitLoadArguments(iLGenerator, 0, length);
     iLGenerator.Emit(OpCodes.Newobj, ci);
     iLGenerator.Emit(OpCodes.Ret);
-    Delegate propertyValue = dynamicMethod.CreateDelegate(type);
-    fi.SetValue((object) null, (object) propertyValue);
+    fi.SetValue(null, dynamicMethod.CreateDelegate(type));
   }
 
   /// <summary>

@@ -1,5 +1,4 @@
 using System.IO;
-using System.Resources;
 using Newtonsoft.Json;
 using WebSocketSharp;
 using WebSocketSharp.Server;

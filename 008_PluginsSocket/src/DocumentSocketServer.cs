@@ -60,7 +60,7 @@ namespace Plugins.Socket
 			Init();
 		}
 
-		public static ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking.DocumentInfo GetDocument(string processName, int? processId)
+		public static DocumentInfo GetDocument(string processName, int? processId)
 		{
 			var message = GetMessage(processName, processId);
 			if (message != null)
@@ -88,17 +88,16 @@ namespace Plugins.Socket
 
 			string documentName = message.DocumentName ?? ExtractBestSuffix(document, documentType);
 
-			var doc = new DocumentInfo()
+			return new DocumentInfo()
 			{
 				DocumentName = documentName,
 				Document = document,
 				DocumentType = documentType,
 				DocumentGroup = message.DocumentGroup,
 			};
-			return doc;
 		}
 
-		private static ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking.DocumentInfo GetFirefoxDocument(BrowserMessage message)
+		private static DocumentInfo GetFirefoxDocument(BrowserMessage message)
 		{
 			message.Document = message.Url;
 			message.DocumentType = "firefox";
@@ -136,11 +135,11 @@ namespace Plugins.Socket
 
 		static BrowserMessage GetMessage(string processName, int? processId)
 		{
-			var message = DocumentSocketServer.DocumentCacheById.GetValueOrDefault(processId);
+			var message = DocumentCacheById.GetValueOrDefault(processId);
 			if (message == null)
 			{
 				string proc = Path.GetFileNameWithoutExtension(processName);
-				var remapped = DocumentSocketServer._mapProcessNames.GetValueOrDefault(Path.GetFileNameWithoutExtension(processName));
+				var remapped = _mapProcessNames.GetValueOrDefault(Path.GetFileNameWithoutExtension(processName));
 				if (remapped != null)
 				{
 					var fileName = UrlHelper.GetFileNameWithoutExtension(remapped);
@@ -150,7 +149,7 @@ namespace Plugins.Socket
 					}
 				}
 
-				message = DocumentSocketServer.DocumentCacheByProcessName.Get(proc);
+				message = DocumentCacheByProcessName.Get(proc);
 			}
 
 			return message;

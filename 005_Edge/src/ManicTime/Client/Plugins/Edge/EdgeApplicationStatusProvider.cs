@@ -15,7 +15,7 @@ namespace ManicTime.Client.Plugins.Edge
             if (!foundEdgeCandidate)
                 return null;
 
-            return GetIInPrivate(windowHandle) ? ApplicationStatus.Focused : ApplicationStatus.UnFocused;
+            return IsInPrivate(windowHandle) ? ApplicationStatus.Focused : ApplicationStatus.UnFocused;
         }
     }
 }
