@@ -16,7 +16,7 @@ using Finkit.ManicTime.Shared.Plugins;
 
 namespace Finkit.ManicTime.Plugins.Timelines
 {
-    public partial class TimelineType
+    public class TimelineType
     {
         public TimelineType(string pluginName, string typeName, Func<string> getDisplayName, bool canBeAssigned = false)
         {
@@ -33,7 +33,7 @@ namespace Finkit.ManicTime.Plugins.Timelines
     }
 
     /// <summary>A timeline; its settings live in Properties under string keys.</summary>
-    public partial class Timeline
+    public class Timeline
     {
         public Timeline(TimelineType timelineType, string typeName, string genericTypeName, Func<Timeline, string> getDefaultDisplayName)
         {
@@ -48,6 +48,8 @@ namespace Finkit.ManicTime.Plugins.Timelines
         public string Description { get; set; }
         public TimeSpan UpdateInterval { get; set; }
         public long Version { get; set; }
+        /// <summary>Where the next refresh goes on from; empty starts over.</summary>
+        public string SyncToken { get; set; }
 
         public T GetPropertyValueOrDefault<T>(string key) =>
             Properties.TryGetValue(key, out var value) && value is T typed ? typed : default;

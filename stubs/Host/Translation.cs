@@ -43,3 +43,12 @@ namespace Finkit.ManicTime.Calendar
         public static System.DateTime Now => System.DateTime.Now;
     }
 }
+
+namespace Finkit.ManicTime.Common
+{
+    /// <summary>The host's localizer for its own "@Name" resources; the translations are not here, so a name is its text.</summary>
+    public static class Localizer
+    {
+        public static string Value(string key) => Finkit.ManicTime.Client.Plugin.L.T(key.TrimStart('@'));
+    }
+}

@@ -15,13 +15,13 @@ using Xunit;
 
 namespace Tests
 {
-    public class Part001Tests
+    public class ExchangeCalendarTests
     {
         private const string Type = ExchangeCalendarLoaderPluginConstants.TimelineTypeName;
 
         private static ObjectBuilder LoadPlugin()
         {
-            var host = PluginHost.Create(Path.Combine(Path.GetTempPath(), "part001-" + Guid.NewGuid()));
+            var host = PluginHost.Create(Path.Combine(Path.GetTempPath(), "exchange-" + Guid.NewGuid()));
             PluginHost.Load(host, typeof(ExchangeCalendarLoaderPlugin));
             return host;
         }

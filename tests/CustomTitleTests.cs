@@ -8,11 +8,11 @@ using Xunit;
 
 namespace Tests
 {
-    public class Part004Tests
+    public class CustomTitleTests
     {
         private static string NewFolder()
         {
-            var folder = Path.Combine(Path.GetTempPath(), "part004-tests-" + Guid.NewGuid());
+            var folder = Path.Combine(Path.GetTempPath(), "customtitle-tests-" + Guid.NewGuid());
             Directory.CreateDirectory(folder);
             return folder;
         }

@@ -14,11 +14,11 @@ using Xunit;
 
 namespace Tests
 {
-    public class Part003Tests
+    public class OutlookCalendarTests
     {
         private const string Type = OutlookCalendarLoaderPlugin.TimelineTypeName;
 
-        private static string NewFolder() => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "part003-" + Guid.NewGuid())).FullName;
+        private static string NewFolder() => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "outlook-" + Guid.NewGuid())).FullName;
 
         [Fact]
         public void PluginRegistersLoaderFetcherEntitiesAndSourceTypeUnderItsTypeName()

@@ -15,7 +15,7 @@ using Xunit;
 
 namespace Tests
 {
-    public class Part008Tests
+    public class SocketTests
     {
         private static readonly Lazy<Finkit.ManicTime.Shared.ObjectBuilding.ObjectBuilder> Host = new(() =>
         {

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests
 {
-    public class Part005Tests
+    public class EdgeTests
     {
         [Fact]
         public void PluginRegistersEdgeRetrieverAndStatusProvider()

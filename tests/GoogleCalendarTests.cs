@@ -19,7 +19,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>All tests that set GOOGLE_CALENDAR_DATA (process-wide) live in this one class.</summary>
-    public class Part002Tests
+    public class GoogleCalendarTests
     {
         private const string Type = GoogleCalendarLoaderPlugin.TimelineTypeName;
 
@@ -42,7 +42,7 @@ namespace Tests
 
         private static readonly Lazy<ObjectBuilder> Host = new(() =>
         {
-            var folder = Path.Combine(Path.GetTempPath(), "part002-tests-" + Guid.NewGuid());
+            var folder = Path.Combine(Path.GetTempPath(), "google-tests-" + Guid.NewGuid());
             Directory.CreateDirectory(folder);
             File.WriteAllText(Path.Combine(folder, "calendar.json"), Data);
             Environment.SetEnvironmentVariable("GOOGLE_CALENDAR_DATA", Path.Combine(folder, "calendar.json"));
@@ -112,7 +112,7 @@ namespace Tests
         [Fact]
         public void TheTimeZoneOffsetShiftsThePeriodEventsMustOverlap()
         {
-            var folder = Path.Combine(Path.GetTempPath(), "part002-settings-" + Guid.NewGuid());
+            var folder = Path.Combine(Path.GetTempPath(), "google-settings-" + Guid.NewGuid());
             Directory.CreateDirectory(folder);
             File.WriteAllText(Path.Combine(folder, "settings.json"), "{ \"DefaultTimezoneOffset\": 120 }");
 
