@@ -43,10 +43,10 @@ internal class ArrayResources
         // The XOR loop restores the resource name. Each char is XORed with 159, walking from
         // the last index down to 0.
         char[] chars = "îÕÍÞÔ".ToCharArray();
-        int num = chars.Length;
-        while ((num = num - 1) >= 0)
+        int index = chars.Length;
+        while ((index = index - 1) >= 0)
         {
-            chars[num] = (char)(chars[num] ^ 159);
+            chars[index] = (char)(chars[index] ^ 159);
         }
         return new string(chars);
     }
@@ -85,51 +85,51 @@ internal class ArrayResources
         /// </summary>
         private void Load(Stream stream)
         {
-            int num;
+            int count;
             BinaryReader binaryReader = new BinaryReader(stream);
-            num = binaryReader.ReadInt32() ^ 1737502990;
+            count = binaryReader.ReadInt32() ^ 1737502990;
             // When a count is zero or negative, that array stays null, and its getter then
             // throws NullReferenceException.
-            if (num > 0)
+            if (count > 0)
             {
-                Ints = new int[num];
+                Ints = new int[count];
                 // Elements are filled from the last index down. The stream therefore holds
                 // them in reverse order: with count 3, the first value read goes to index 2.
-                while ((num = num - 1) >= 0)
+                while ((count = count - 1) >= 0)
                 {
-                    Ints[num] = binaryReader.ReadInt32() ^ 262229062;
+                    Ints[count] = binaryReader.ReadInt32() ^ 262229062;
                 }
             }
-            num = binaryReader.ReadInt32() ^ 1851065910;
-            // The inner loop always leaves num at -1, so this while body runs at most once,
+            count = binaryReader.ReadInt32() ^ 1851065910;
+            // The inner loop always leaves count at -1, so this while body runs at most once,
             // just like the if above.
-            while (num > 0)
+            while (count > 0)
             {
-                Longs = new long[num];
-                while ((num = num - 1) >= 0)
+                Longs = new long[count];
+                while ((count = count - 1) >= 0)
                 {
                     // The key is a positive int widened to long, so only the low 32 bits of
                     // each value are flipped.
-                    Longs[num] = binaryReader.ReadInt64() ^ 432508855;
+                    Longs[count] = binaryReader.ReadInt64() ^ 432508855;
                 }
             }
-            num = binaryReader.ReadInt32() ^ 511512313;
-            while (num > 0)
+            count = binaryReader.ReadInt32() ^ 511512313;
+            while (count > 0)
             {
-                Floats = new float[num];
-                while ((num = num - 1) >= 0)
+                Floats = new float[count];
+                while ((count = count - 1) >= 0)
                 {
                     // Floats and doubles are stored without any XOR.
-                    Floats[num] = binaryReader.ReadSingle();
+                    Floats[count] = binaryReader.ReadSingle();
                 }
             }
-            num = binaryReader.ReadInt32() ^ 2046753327;
-            while (num > 0)
+            count = binaryReader.ReadInt32() ^ 2046753327;
+            while (count > 0)
             {
-                Doubles = new double[num];
-                while ((num = num - 1) >= 0)
+                Doubles = new double[count];
+                while ((count = count - 1) >= 0)
                 {
-                    Doubles[num] = binaryReader.ReadDouble();
+                    Doubles[count] = binaryReader.ReadDouble();
                 }
             }
         }
@@ -137,24 +137,24 @@ internal class ArrayResources
         internal static Array ReadObject(Stream stream)
         {
             BinaryReader binaryReader = new BinaryReader(stream);
-            int num = binaryReader.ReadInt32() ^ 53400216;
-            string text = binaryReader.ReadString();
-            byte b = binaryReader.ReadByte();
-            if (b == 1)
+            int count = binaryReader.ReadInt32() ^ 53400216;
+            string typeName = binaryReader.ReadString();
+            byte kind = binaryReader.ReadByte();
+            if (kind == 1)
             {
-                byte[] array = new byte[num];
-                binaryReader.Read(array, 0, num);
-                return array;
+                byte[] bytes = new byte[count];
+                binaryReader.Read(bytes, 0, count);
+                return bytes;
             }
-            if (b == 2)
+            if (kind == 2)
             {
-                return binaryReader.ReadChars(num);
+                return binaryReader.ReadChars(count);
             }
             // The type name must resolve, because throwOnError is true. Its element type has
             // to accept the boxed values that FillArray produces for this kind.
-            Array array2 = Array.CreateInstance(Type.GetType(text, true), num);
-            FillArray(b, array2, num, binaryReader);
-            return array2;
+            Array array = Array.CreateInstance(Type.GetType(typeName, true), count);
+            FillArray(kind, array, count, binaryReader);
+            return array;
         }
 
         /// <summary>

@@ -48,12 +48,12 @@ internal class EmbeddedData
     public static string ResourceName()
     {
         char[] array = ";93+".ToCharArray();
-        int num = array.Length;
-        while ((num -= 1) >= 0)
+        int index = array.Length;
+        while ((index -= 1) >= 0)
         {
             // The name is rebuilt at runtime by XORing each character with 97, working from the
             // last character to the first.
-            array[num] = (char)(array[num] ^ 97);
+            array[index] = (char)(array[index] ^ 97);
         }
         return new string(array);
     }
