@@ -120,7 +120,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar {
 
 			var calendarList = await service.CalendarList.List().ExecuteAsync();
 
-			return calendarList.Items.Select( ConvertToGoogleDataType ).ToArray();
+			return calendarList.Items.Select( ConvertToListItem ).ToArray();
 		}
 
 		/// <summary>
@@ -132,15 +132,15 @@ namespace ClientPlugins.Timelines.GoogleCalendar {
 			return Color.FromArgb( rColor.A, rColor.R, rColor.G, rColor.B );
 		}
 
-		private GoogleCalendarListItem ConvertToGoogleDataType( CalendarListEntry arg ) {
-			var obj = new GoogleCalendarListItem();
+		private GoogleCalendarListItem ConvertToListItem( CalendarListEntry entry ) {
+			var item = new GoogleCalendarListItem();
 			// New list items always start unselected.
-			obj.IsSelected = false;
-			obj.Id = arg.Id;
-			obj.Name = arg.Summary;
-			obj.Description = arg.Description;
-			obj.Color = new SolidColorBrush( ConvertColor( arg.BackgroundColor.ToRgb() ) );
-			return obj;
+			item.IsSelected = false;
+			item.Id = entry.Id;
+			item.Name = entry.Summary;
+			item.Description = entry.Description;
+			item.Color = new SolidColorBrush( ConvertColor( entry.BackgroundColor.ToRgb() ) );
+			return item;
 		}
 	}
 }

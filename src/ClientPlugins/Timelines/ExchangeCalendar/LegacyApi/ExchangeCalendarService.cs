@@ -26,17 +26,17 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.LegacyApi
             ExchangeServicePortTypeClient client = new ExchangeServicePortTypeClient(binding, endpointAddress);
             client.ClientCredentials.UserName.UserName = username;
             client.ClientCredentials.UserName.Password = password;
-            CalendarViewType calendarItems = new CalendarViewType();
-            calendarItems.StartDate = from;
-            calendarItems.EndDate = to;
+            CalendarViewType calendarView = new CalendarViewType();
+            calendarView.StartDate = from;
+            calendarView.EndDate = to;
             // The result is capped at 40 items, so a busy range returns only the first 40.
-            calendarItems.MaxEntriesReturned = 40;
+            calendarView.MaxEntriesReturned = 40;
             // Without this flag, the MaxEntriesReturned value is left out of the request.
-            calendarItems.MaxEntriesReturnedSpecified = true;
+            calendarView.MaxEntriesReturnedSpecified = true;
 
             try
             {
-                var items = client.GetCalendarItems(calendarItems);
+                var items = client.GetCalendarItems(calendarView);
                 client.Close();
                 return items;
             }
